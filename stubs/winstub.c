@@ -107,3 +107,4 @@ HANDLE OpenProcess(int z, BOOL e, int pid) { return 0; }
 BOOL CloseHandle(HANDLE h) { return 1; }
 BOOL QueryFullProcessImageName(HANDLE h, int f, WCHAR *n, int *l) { if (l) *l = 0; return 0; }
 BOOL QueryFullProcessImageNameW(HANDLE h, int f, WCHAR *n, int *l) { if (l) *l = 0; return 0; }
+
