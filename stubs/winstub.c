@@ -108,3 +108,7 @@ BOOL CloseHandle(HANDLE h) { return 1; }
 BOOL QueryFullProcessImageName(HANDLE h, int f, WCHAR *n, int *l) { if (l) *l = 0; return 0; }
 BOOL QueryFullProcessImageNameW(HANDLE h, int f, WCHAR *n, int *l) { if (l) *l = 0; return 0; }
 
+BOOL RegisterHotKey(HANDLE h, int id, uint32_t mod, uint32_t taste) { return 1; }
+BOOL UnregisterHotKey(HANDLE h, int id) { return 1; }
+int SHFileOperation(void *op) { return 0x7C; }   /* DE_INVALIDFILES: nothing is moved */
+int SHFileOperationW(void *op) { return 0x7C; }
