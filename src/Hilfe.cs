@@ -67,8 +67,8 @@ namespace DalnoNia
                  "• Under “Bar” you choose the edge: top, bottom, left, right, right above the taskbar or free on the desktop."),
                 ("• „Automatisch“ blendet das Dock aus, bis die Maus an die Kante kommt; „Fest“ lässt es stehen und hält auf Wunsch den Platz frei.",
                  "• “Auto-hide” hides the dock until the mouse reaches the edge; “Fixed” keeps it shown and can keep its space free."),
-                ("• Ziehe Symbole mit der Maus an einen anderen Platz. Dateien, die du auf ein Symbol ziehst, öffnet das Programm; auf dem Papierkorb landen sie im Papierkorb.",
-                 "• Drag icons with the mouse to another place. Files dropped on an icon are opened by its program; on the recycle bin they go to the recycle bin."),
+                ("• Ziehe Symbole mit der Maus an einen anderen Platz. Dateien, die du auf das Dock ziehst, kommen als neue Symbole hinein, auf einem Stapel in ihn; auf dem Papierkorb landen sie im Papierkorb.",
+                 "• Drag icons with the mouse to another place. Files dropped on the dock become new icons, on a stack they go into it; on the recycle bin they go to the recycle bin."),
                 ("• Rechtsklick auf ein Symbol zeigt sein Menü: öffnen, als Administrator ausführen, Dateipfad öffnen, umbenennen, entfernen und das Windows-Menü.",
                  "• Right-click an icon for its menu: open, run as administrator, open file location, rename, remove and the Windows menu."));
             Thema("Stapel und Ordner", "Stacks and folders",

@@ -1,17 +1,20 @@
-using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Windows.Forms;
 
 namespace DalnoNia
 {
+    /// <summary>Was Waechter.Vermessen an einem fremden Fenster gemessen hat.</summary>
     internal sealed class Lage
     {
-        public string Klasse = "", Prozess = "", Grund = "";
+        public string Klasse = "", Prozess = "";
+        /// <summary>Warum die Leiste hier nicht stehen darf; "" wenn sie darf.</summary>
+        public string Grund = "";
+        /// <summary>Der sichtbare Rahmen des Fensters.</summary>
         public Native.RECT Rahmen;
         public float Skala = 1f;
-        public bool Weg, Vollbild;
+        /// <summary>Das Fenster ist minimiert, unsichtbar oder verhüllt.</summary>
+        public bool Weg;
+        public bool Vollbild;
+        /// <summary>Wo die Leiste in Ruhegröße stünde, auf dem Bildschirm.</summary>
         public Rectangle Leiste;
     }
 }
