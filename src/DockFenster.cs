@@ -250,36 +250,22 @@ namespace DalnoNia
         private void Reservieren(bool an)
         {
             if (!IsHandleCreated || an == reserviert && !an) return;
-            var d = new APPBARDATA { cbSize = Marshal.SizeOf(typeof(APPBARDATA)), hWnd = Handle };
+            var d = new Native.APPBARDATA { cbSize = Marshal.SizeOf(typeof(Native.APPBARDATA)), hWnd = Handle };
             try
             {
-                if (!an) { SHAppBarMessage(1, ref d); reserviert = false; return; }            // ABM_REMOVE
-                if (!reserviert) { d.uCallbackMessage = 0x8000 + 0x4C; SHAppBarMessage(0, ref d); reserviert = true; }   // ABM_NEW
+                if (!an) { Native.SHAppBarMessage(1, ref d); reserviert = false; return; }            // ABM_REMOVE
+                if (!reserviert) { d.uCallbackMessage = 0x8000 + 0x4C; Native.SHAppBarMessage(0, ref d); reserviert = true; }   // ABM_NEW
                 Vermessen(einst());
                 d.uEdge = (uint)kante;
                 d.rc = new Native.RECT { L = bildschirm.Left, T = bildschirm.Top, R = bildschirm.Right, B = bildschirm.Bottom };
                 int dick = Abstand(einst()) + DockZeichner.Dicke(einst().DockPx, skala);
                 if (kante == 3) d.rc.T = d.rc.B - dick; else if (kante == 1) d.rc.B = d.rc.T + dick;
                 else if (kante == 0) d.rc.R = d.rc.L + dick; else d.rc.L = d.rc.R - dick;
-                SHAppBarMessage(2, ref d);                                                      // ABM_QUERYPOS
-                SHAppBarMessage(3, ref d);                                                      // ABM_SETPOS
+                Native.SHAppBarMessage(2, ref d);                                                      // ABM_QUERYPOS
+                Native.SHAppBarMessage(3, ref d);                                                      // ABM_SETPOS
             }
             catch { }
         }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct APPBARDATA
-        {
-            public int cbSize;
-            public IntPtr hWnd;
-            public uint uCallbackMessage;
-            public uint uEdge;
-            public Native.RECT rc;
-            public IntPtr lParam;
-        }
-
-        [DllImport("shell32.dll")]
-        private static extern IntPtr SHAppBarMessage(uint msg, ref APPBARDATA d);
 
         // ---------------------------------------------------------------- Zeichnen und Zoom
 

@@ -84,7 +84,7 @@ namespace DalnoNia
                 return p;
             };
             Action<Color, GraphicsPath> F = (c, p) => Flaeche(g, c, p, u, modern);
-            Action<Color, RectangleF> Kasten = (c, r) => { using (var p = Eckig(r, modern ? u * 1.5f : 0)) F(c, p); };
+            Action<Color, RectangleF> Kasten = (c, r) => { using (var p = LeistenZeichner.Rund(r, modern ? u * 1.5f : 0)) F(c, p); };
             Action<Color, RectangleF> Kreis = (c, r) => { using (var p = new GraphicsPath()) { p.AddEllipse(r); F(c, p); } };
             Action<Color, float, float, float, float, float> Linie = (c, x1, y1, x2, y2, w) =>
             {
@@ -222,19 +222,6 @@ namespace DalnoNia
                     for (int i = 0; i < 3; i++) Kasten(Color.FromArgb(180, 230, 200), R(5.2f + i * 2.2f, 6, 1, 7));
                     break;
             }
-        }
-
-        private static GraphicsPath Eckig(RectangleF r, float radius)
-        {
-            var p = new GraphicsPath();
-            if (radius <= 0 || r.Width < 2 * radius || r.Height < 2 * radius) { p.AddRectangle(r); return p; }
-            float d = 2 * radius;
-            p.AddArc(r.X, r.Y, d, d, 180, 90);
-            p.AddArc(r.Right - d, r.Y, d, d, 270, 90);
-            p.AddArc(r.Right - d, r.Bottom - d, d, d, 0, 90);
-            p.AddArc(r.X, r.Bottom - d, d, d, 90, 90);
-            p.CloseFigure();
-            return p;
         }
 
         // Modern: Verlauf von hell nach dunkel mit weicher Kante; retro: flache Farbe.

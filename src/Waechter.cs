@@ -70,9 +70,6 @@ namespace DalnoNia
             return l;
         }
 
-        [DllImport("dwmapi.dll")]
-        private static extern int DwmGetWindowAttribute(IntPtr h, int attr, out Native.RECT wert, int groesse);
-
         /// <summary>Das Feld der Fensterknöpfe (Minimieren bis Schließen) auf dem Bildschirm.</summary>
         public static bool KnoepfeMessen(IntPtr h, Native.RECT rahmen, float skala, out Native.RECT knoepfe)
         {
@@ -80,7 +77,7 @@ namespace DalnoNia
             try
             {
                 // DWMWA_CAPTION_BUTTON_BOUNDS liegt relativ zum Fensterrechteck.
-                if (DwmGetWindowAttribute(h, 5, out Native.RECT r, Marshal.SizeOf(typeof(Native.RECT))) != 0 || r.Leer) return false;
+                if (Native.DwmGetWindowAttribute(h, 5, out Native.RECT r, Marshal.SizeOf(typeof(Native.RECT))) != 0 || r.Leer) return false;
                 Native.GetWindowRect(h, out Native.RECT w);
                 knoepfe = new Native.RECT { L = w.L + r.L, T = w.T + r.T, R = w.L + r.R, B = w.T + r.B };
                 // Der unsichtbare Größenrand oben zählt nicht zum Knopf.

@@ -75,6 +75,8 @@ int GetMenuString(HANDLE h, uint32_t i, WCHAR *s, int n, uint32_t f) { leer(s, n
 int GetMenuStringW(HANDLE h, uint32_t i, WCHAR *s, int n, uint32_t f) { leer(s, n); return 0; }
 int TrackPopupMenuEx(HANDLE h, uint32_t f, int x, int y, HANDLE w, void *t) { return 0; }
 uint32_t GetMenuItemID(HANDLE h, int pos) { return 0xFFFFFFFFu; }
+BOOL RegisterHotKey(HANDLE h, int id, uint32_t mod, uint32_t taste) { return 1; }
+BOOL UnregisterHotKey(HANDLE h, int id) { return 1; }
 
 /* gdi32 */
 BOOL DeleteObject(HANDLE h) { return 1; }
@@ -90,6 +92,8 @@ intptr_t SHGetFileInfoW(const WCHAR *p, uint32_t a, void *info, int n, uint32_t 
 int SHGetImageList(int art, void *iid, HANDLE *liste) { if (liste) *liste = 0; return E_FAIL; }
 int SHCreateItemFromParsingName(const WCHAR *n, HANDLE b, void *iid, HANDLE *aus) { if (aus) *aus = 0; return E_FAIL; }
 intptr_t SHAppBarMessage(uint32_t m, void *d) { return 0; }
+int SHFileOperation(void *op) { return 0x7C; }   /* DE_INVALIDFILES: nothing is moved */
+int SHFileOperationW(void *op) { return 0x7C; }
 int SHParseDisplayName(const WCHAR *n, HANDLE b, HANDLE *pidl, uint32_t i, uint32_t *o) { if (pidl) *pidl = 0; if (o) *o = 0; return E_FAIL; }
 int SHBindToParent(HANDLE pidl, void *iid, HANDLE *ppv, HANDLE *letzte) { if (ppv) *ppv = 0; if (letzte) *letzte = 0; return E_FAIL; }
 HANDLE ImageList_GetIcon(HANDLE l, int i, int f) { return 0; }
@@ -107,8 +111,3 @@ HANDLE OpenProcess(int z, BOOL e, int pid) { return 0; }
 BOOL CloseHandle(HANDLE h) { return 1; }
 BOOL QueryFullProcessImageName(HANDLE h, int f, WCHAR *n, int *l) { if (l) *l = 0; return 0; }
 BOOL QueryFullProcessImageNameW(HANDLE h, int f, WCHAR *n, int *l) { if (l) *l = 0; return 0; }
-
-BOOL RegisterHotKey(HANDLE h, int id, uint32_t mod, uint32_t taste) { return 1; }
-BOOL UnregisterHotKey(HANDLE h, int id) { return 1; }
-int SHFileOperation(void *op) { return 0x7C; }   /* DE_INVALIDFILES: nothing is moved */
-int SHFileOperationW(void *op) { return 0x7C; }
