@@ -153,8 +153,10 @@ namespace DalnoNia
             foreach (var (i, b) in namen)
             {
                 float l = 4 * skala;
-                if (kante == 3) LeistenZeichner.Name(g, liste[i].Name, new PointF(b.X + b.Width / 2f, b.Y - l), 3, e, t, skala);
-                else if (kante == 1) LeistenZeichner.Name(g, liste[i].Name, new PointF(b.X + b.Width / 2f, b.Bottom + l), 0, e, t, skala);
+                // Stehen alle Namen nebeneinander, bleibt jeder in der Breite seines Feldes.
+                float breit = alleNamen ? (kante == 1 || kante == 3 ? felder[i].Width : 0) - 10 * skala : 0;
+                if (kante == 3) LeistenZeichner.Name(g, liste[i].Name, new PointF(b.X + b.Width / 2f, b.Y - l), 3, e, t, skala, breit);
+                else if (kante == 1) LeistenZeichner.Name(g, liste[i].Name, new PointF(b.X + b.Width / 2f, b.Bottom + l), 0, e, t, skala, breit);
                 else if (kante == 0) LeistenZeichner.Name(g, liste[i].Name, new PointF(b.Right + l + 4 * skala, b.Y + b.Height / 2f), 1, e, t, skala);
                 else LeistenZeichner.Name(g, liste[i].Name, new PointF(b.X - l - 4 * skala, b.Y + b.Height / 2f), 2, e, t, skala);
             }
