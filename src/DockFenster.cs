@@ -38,8 +38,8 @@ namespace DalnoNia
         private HashSet<string> laufend = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private List<string> alleLaufenden = new List<string>();
         private bool laufSucht;
-        private int hover = -1, huepfIndex = -1, ziehIndex = -1, stapelWartet = -1, dateiUeber = -1;
-        private bool gedrueckt, zieht, eingeblendet, reserviert, menueOffen;
+        private int hover = -1, huepfIndex = -1, ziehIndex = -1, stapelWartet = -1, dateiUeber = -1, zuBei = -1;
+        private bool gedrueckt, zieht, schiebt, eingeblendet, reserviert, menueOffen;
         private Point ziehStart;
         private long randSeit = -1, wegSeit = -1;
         private float skala = 1f, mausU = -1f;
@@ -104,12 +104,14 @@ namespace DalnoNia
             liste = Liste(e);
             faktoren = DockZeichner.Eins(liste.Count);
             hover = -1;
-            TopMost = e.DockEbene != "hinten";
+            // Auf dem Desktop liegt das Dock unter den Fenstern.
+            bool hinten = e.DockEbene == "hinten" || e.DockKante == "desktop";
+            TopMost = !hinten;
             Reservieren(e.DockAn && IstFrei && e.DockAnzeige == "fest" && e.DockReservieren && e.DockKante != "taskleiste" && e.DockKante != "desktop");
             if (!Anzeigen(Cursor.Position, uhr.ElapsedMilliseconds)) { if (Visible) Hide(); return; }
             Neuzeichnen();
             if (!Visible) Show();
-            if (e.DockEbene == "hinten") Native.SetWindowPos(Handle, new IntPtr(1), 0, 0, 0, 0, 0x13);   // HWND_BOTTOM
+            if (hinten) Native.SetWindowPos(Handle, new IntPtr(1), 0, 0, 0, 0, 0x13);   // HWND_BOTTOM
         }
 
         /// <summary>Die Einträge des Docks; mit LaufendeZeigen hinter einem Trenner die laufenden Programme, die nicht darin stehen.</summary>
@@ -356,7 +358,9 @@ namespace DalnoNia
         private void StapelSchweben(int i)
         {
             var e = einst();
-            if (!e.StapelHover || zieht || rasterFenster != null || i < 0 || !liste[i].IstStapel) { stapelWartet = -1; return; }
+            // Nach dem Schließen öffnet der Stapel erst wieder, wenn die Maus ihn verlassen hat.
+            if (rasterFenster == null && i != zuBei) zuBei = -1;
+            if (!e.StapelHover || zieht || rasterFenster != null || i < 0 || i == zuBei || !liste[i].IstStapel) { stapelWartet = -1; return; }
             if (i != stapelWartet) { stapelWartet = i; stapelUhr.Restart(); return; }
             if (stapelUhr.ElapsedMilliseconds >= Math.Max(0, e.StapelVerzoegerung)) { stapelWartet = -1; RasterAuf(i); }
         }
@@ -373,10 +377,11 @@ namespace DalnoNia
         protected override void OnMouseMove(MouseEventArgs e)
         {
             if (!takt.Enabled) takt.Start();
-            if (e.Button != MouseButtons.Left || ziehIndex < 0 || einst().Gesperrt) return;
+            if (e.Button != MouseButtons.Left || ziehIndex < 0 && !schiebt || einst().Gesperrt) return;
             var ds = SystemInformation.DragSize;
             if (!zieht && (Math.Abs(e.X - ziehStart.X) > ds.Width || Math.Abs(e.Y - ziehStart.Y) > ds.Height)) zieht = true;
             if (!zieht) return;
+            if (schiebt) { Schieben(e.Location); return; }
             // Überschreitet der Zeiger die Mitte eines anderen Symbols, wandert das gegriffene dorthin.
             var eintraege = einst().Eintraege;
             float u = Entlang(e.Location);
@@ -404,13 +409,14 @@ namespace DalnoNia
             zieht = false;
             int i = Treffer(e.Location);
             ziehIndex = i < einst().Eintraege.Count ? i : -1;
+            schiebt = i < 0 && einst().DockKante == "desktop";
             ziehStart = e.Location;
             Neuzeichnen();
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            gedrueckt = false;
+            gedrueckt = schiebt = false;
             if (zieht)
             {
                 zieht = false;
@@ -440,6 +446,16 @@ namespace DalnoNia
             Neuzeichnen();
         }
 
+        /// <summary>Das Dock auf dem Desktop folgt dem Zeiger; DockX, DockY sind die Mitte als Anteil des Bildschirms.</summary>
+        private void Schieben(Point p)
+        {
+            var e = einst();
+            e.DockX = (platz.X + platz.Width / 2 + p.X - ziehStart.X - bildschirm.X) / (double)bildschirm.Width;
+            e.DockY = (platz.Y + platz.Height / 2 + p.Y - ziehStart.Y - bildschirm.Y) / (double)bildschirm.Height;
+            Vermessen(e);
+            Neuzeichnen();
+        }
+
         /// <summary>Startet den Eintrag, oder holt mit LaufendHolen sein offenes Fenster nach vorn (Umschalt startet neu).</summary>
         private void Oeffnen(Eintrag x, bool neu)
         {
@@ -453,6 +469,7 @@ namespace DalnoNia
         private void RasterAuf(int i)
         {
             RasterZu();
+            zuBei = i;
             Eintrag stapel = liste[i];
             var e = einst();
             var raster = new Stapelraster(stapel, thema(), skala, bildschirm.Size, x => Oeffnen(x, false), () => BeginInvoke(new Action(RasterZu)));
@@ -462,14 +479,20 @@ namespace DalnoNia
                 TopMost = true, ClientSize = raster.Size, BackColor = thema().Bg, KeyPreview = true
             };
             f.Controls.Add(raster);
-            // Über (unter, neben) dem Symbol, zur Bildschirmmitte hin, und ganz auf dem Bildschirm.
+            // Über (unter, neben) dem Symbol, zur Bildschirmmitte hin, und ganz auf dem Bildschirm;
+            // öffnet sich darin ein Ordner, folgt das Fenster seiner neuen Größe.
             RectangleF feld = i < felder.Length ? felder[i] : RectangleF.Empty;
             Point mitte = PointToScreen(new Point((int)(feld.X + feld.Width / 2), (int)(feld.Y + feld.Height / 2)));
-            int x0 = mitte.X - raster.Width / 2, y0 = mitte.Y - raster.Height / 2;
-            if (kante == 3) y0 = platz.Top - raster.Height; else if (kante == 1) y0 = platz.Bottom;
-            else if (kante == 0) x0 = platz.Right; else if (kante == 2) x0 = platz.Left - raster.Width;
-            f.Location = new Point(Math.Max(bildschirm.Left, Math.Min(bildschirm.Right - raster.Width, x0)),
-                                   Math.Max(bildschirm.Top, Math.Min(bildschirm.Bottom - raster.Height, y0)));
+            Action legen = () =>
+            {
+                int x0 = mitte.X - raster.Width / 2, y0 = mitte.Y - raster.Height / 2;
+                if (kante == 3) y0 = platz.Top - raster.Height; else if (kante == 1) y0 = platz.Bottom;
+                else if (kante == 0) x0 = platz.Right; else if (kante == 2) x0 = platz.Left - raster.Width;
+                f.Bounds = new Rectangle(Math.Max(bildschirm.Left, Math.Min(bildschirm.Right - raster.Width, x0)),
+                                         Math.Max(bildschirm.Top, Math.Min(bildschirm.Bottom - raster.Height, y0)), raster.Width, raster.Height);
+            };
+            legen();
+            raster.Resize += (a, b) => legen();
             f.Deactivate += (a, b) => BeginInvoke(new Action(RasterZu));
             f.KeyDown += (a, b) => { if (b.KeyCode == Keys.Escape) RasterZu(); };
             rasterFenster = f;

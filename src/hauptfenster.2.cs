@@ -1554,7 +1554,7 @@ namespace DalnoNia
             y = ky + 32 + vorH + NAECHSTE;
             Ueberschrift(Texte.Get("gr_hintergrund"), x3, y, sb);
             y += 32;
-            y = Feld(x3, y, sb, Texte.Get("hintergrund"), new[] { "design", "farbe", "transparent" }, new[] { Texte.Get("hg_design"), Texte.Get("hg_farbe"), Texte.Get("hg_transparent") }, e.Hintergrund, v => { e.Hintergrund = v; Speichern(); },
+            y = Feld(x3, y, sb, Texte.Get("hintergrund"), new[] { "design", "farbe", "keiner" }, new[] { Texte.Get("hg_design"), Texte.Get("hg_farbe"), Texte.Get("hg_transparent") }, e.Hintergrund, v => { e.Hintergrund = v; Speichern(); },
                 rest: 118, knopf: Texte.Get("hg_farbe_waehlen"), knopfKlick: () =>
                 {
                     // An empty string from the dialog returns to the design background. A colour

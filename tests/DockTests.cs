@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -19,8 +20,12 @@ namespace DalnoNia.Tests
             return e;
         }
 
-        private static List<string> Texte_(ToolStripItemCollection items) =>
-            items.Cast<ToolStripItem>().SelectMany(i => new[] { i.Text }.Concat(i is ToolStripMenuItem m ? Texte_(m.DropDownItems) : new List<string>())).ToList();
+        private static List<ToolStripItem> Punkte(ToolStripItemCollection items) =>
+            items.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripMenuItem m ? Punkte(m.DropDownItems) : new List<ToolStripItem>())).ToList();
+
+        private static List<string> Texte_(ToolStripItemCollection items) => Punkte(items).Select(i => i.Text).ToList();
+
+        private static IEnumerable<Control> Alle(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(Alle(k)));
 
         [Fact]
         public void KontextmenuePasstZumZiel()
@@ -122,6 +127,94 @@ namespace DalnoNia.Tests
                 d.Aktualisieren();
                 Assert.Equal(ohne.Height + 16, d.Bounds.Height);
                 Assert.Equal(b.Bottom, d.Bounds.Bottom);
+            }
+        }
+
+        [Fact]
+        public void DesktopDockLiegtHintenUndFolgtDemZiehen()
+        {
+            var e = Zwei(out _, out _);
+            e.DockKante = "desktop";
+            using (var d = new DockFenster(() => e, () => Thema.DunkelT) { Frei = () => true })
+            {
+                int geaendert = 0;
+                d.Geaendert += () => geaendert++;
+                d.Aktualisieren();
+                Assert.False(d.TopMost);
+                Rectangle b = Screen.PrimaryScreen.Bounds, vorher = d.Bounds;
+                // Pressed on the background (above the icons), moved by 100, -50 and let go.
+                Bedienung.Ausloesen(d, "OnMouseDown", Bedienung.Maus(1, 1));
+                Bedienung.Ausloesen(d, "OnMouseMove", Bedienung.Maus(101, -49));
+                Bedienung.Ausloesen(d, "OnMouseUp", Bedienung.Maus(101, -49));
+                Assert.Equal(1, geaendert);
+                Assert.Equal(0.5 + 100.0 / b.Width, e.DockX, 2);
+                Assert.Equal(0.85 - 50.0 / b.Height, e.DockY, 2);
+                Assert.InRange(d.Left - vorher.Left, 99, 101);
+                Assert.InRange(d.Top - vorher.Top, -51, -49);
+                // A locked dock stays where it is.
+                e.Gesperrt = true;
+                double x = e.DockX;
+                Bedienung.Ausloesen(d, "OnMouseDown", Bedienung.Maus(1, 1));
+                Bedienung.Ausloesen(d, "OnMouseMove", Bedienung.Maus(101, 1));
+                Bedienung.Ausloesen(d, "OnMouseUp", Bedienung.Maus(101, 1));
+                Assert.Equal(x, e.DockX);
+                Assert.Equal(1, geaendert);
+            }
+        }
+
+        [Fact]
+        public void StapelrasterFolgtEinemOrdnerDarin()
+        {
+            using (var dn = new Datenordner())
+            {
+                string ordner = Path.Combine(dn.Pfad, "Viele");
+                Directory.CreateDirectory(ordner);
+                for (int i = 0; i < 50; i++) File.WriteAllText(Path.Combine(ordner, "d" + i.ToString("00") + ".txt"), "");
+                var e = Zwei(out _, out Eintrag stapel);
+                e.DockAnzeige = "fest";
+                stapel.Kinder.Add(new Eintrag { Name = "Viele", Ziel = ordner });
+                using (var d = new DockFenster(() => e, () => Thema.DunkelT) { Frei = () => true })
+                {
+                    d.Aktualisieren();
+                    using (var m = d.KontextmenueProbe(stapel))
+                        Punkte(m.Items).First(i => i.Text == Texte.Get("k_inhalt")).PerformClick();
+                    Form f = Application.OpenForms.Cast<Form>().Single(x => x.Controls.Count == 1 && x.Controls[0] is Stapelraster);
+                    Control raster = f.Controls[0];
+                    Size klein = raster.Size;
+                    // A click on the folder, the first cell, shows its content in the same grid.
+                    Bedienung.Ausloesen(raster, "OnMouseClick", Bedienung.Maus(14 + 52, 48 + 48));
+                    Assert.NotEqual(klein, raster.Size);
+                    Assert.Equal(raster.Size, f.ClientSize);
+                    Assert.True(Screen.PrimaryScreen.Bounds.Contains(f.Bounds));
+                    // Its 40 entries and the cell that opens the folder all lie in the grid.
+                    Assert.True((raster.Width - 28) / 104 * ((raster.Height - 62) / 96) >= 41);
+                }
+            }
+        }
+
+        [Fact]
+        public void DurchsichtigHeisstAufSeiteMenueUndBildDasselbe()
+        {
+            using (new Datenordner())
+            {
+                Texte.Setzen("de");
+                var e = Zwei(out _, out _);
+                using (var f = new Hauptfenster(() => e, () => { }))
+                {
+                    f.SeiteZeigen("aussehen");
+                    var hg = Alle(f).OfType<LanvedorAuswahl>().Single(a => a.Werte.Contains("farbe"));
+                    hg.Index = 1;
+                    Bedienung.Ausloesen(hg, "OnKeyDown", new KeyEventArgs(Keys.Down));
+                }
+                using (var d = new DockFenster(() => e, () => Thema.DunkelT))
+                using (var m = d.KontextmenueProbe(null))
+                    Assert.True(((ToolStripMenuItem)Punkte(m.Items).First(i => i.Text == Texte.Get("k_hg_durch"))).Checked);
+                using (var bm = new Bitmap(100, 50))
+                {
+                    using (var g = Graphics.FromImage(bm))
+                        LeistenZeichner.Platte(g, new RectangleF(0, 0, 100, 50), 8, e, Thema.DunkelT, 1f);
+                    Assert.Equal(0, bm.GetPixel(50, 25).A);
+                }
             }
         }
 
