@@ -401,7 +401,7 @@ namespace DalnoNia
             // Closing this depth and deeper first keeps each window's position in unter equal to
             // its depth.
             UnterSchliessen(tiefe);
-            Untermenue u = new Untermenue(x, T, s, unterPx, unterText);
+            Untermenue u = new Untermenue(x, T, s, unterPx, unterText) { Warten = einst().MenueVerzoegerung };
             u.Starten += Starten;
             // A null child means a non-folder was entered, so only the deeper levels close.
             u.Ueberfahren += (k, r) => { if (k == null) UnterSchliessen(tiefe + 1); else UnterZeigen(k, r, tiefe + 1); };

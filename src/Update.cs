@@ -102,6 +102,8 @@ namespace DalnoNia
             var d = Lizenz.JsonLesen(angabe.Nutzlast);
             if (d == null || Lizenz.Feld(d, "produkt") != Lizenz.PRODUKT) return Texte.Get("upd_fremd");
             string summe = Lizenz.Feld(d, "sha256").ToLowerInvariant();
+            // Geladen wird nur die angekündigte Version, und nur mit einem freigegebenen Setup.
+            if (NeueVersion != "" && Lizenz.Feld(d, "version") != NeueVersion) return Texte.Get("upd_noch_nicht", NeueVersion);
             if (summe == "") return Texte.Get("upd_noch_nicht", Lizenz.Feld(d, "version"));
             string datei = Path.Combine(Path.GetTempPath(), "DalnoNia-Setup-" + Lizenz.Feld(d, "version") + ".exe");
             try

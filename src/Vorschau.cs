@@ -64,8 +64,9 @@ namespace DalnoNia
             bool imDelta = hover >= 0 && hover < felder.Length && RectangleF.Inflate(felder[hover], 2f, 3f).Contains(e.Location);
             dr = LeistenFenster.Halten(hover, dr, imDelta, wechselUhr.ElapsedMilliseconds);
             if (dr != hover) { hover = dr; wechselUhr.Restart(); takt.Start(); }
+            klapper.Melden(OrdnerBei(hover), FeldVon(hover), E.StapelVerzoegerung);
         }
-        protected override void OnMouseLeave(EventArgs e) { hover = -1; takt.Start(); }
+        protected override void OnMouseLeave(EventArgs e) { hover = -1; takt.Start(); klapper.Melden(null, Rectangle.Empty, -1); }
 
         private void Schritt()
         {

@@ -70,6 +70,71 @@ namespace DalnoNia.Tests
         }
 
         [Fact]
+        public void GrosserOrdnerBleibtInDerArbeitsflaeche()
+        {
+            using (var d = new Datenordner())
+            {
+                string ordner = Path.Combine(d.Pfad, "Viele");
+                Directory.CreateDirectory(ordner);
+                for (int i = 0; i < 45; i++) File.WriteAllText(Path.Combine(ordner, "d" + i.ToString("00") + ".txt"), "x");
+                var x = new Eintrag { Name = "Viele", Ziel = ordner };
+                var arbeit = new Rectangle(0, 0, 1920, 1040);
+                using (var u = new Untermenue(x, Thema.DunkelT, 1f, 32, 12.5f))
+                {
+                    u.ZeigenNeben(new Rectangle(100, 900, 200, 30), arbeit);
+                    Assert.True(arbeit.Contains(u.Bounds), u.Bounds.ToString());
+                    u.Close();
+                }
+                // Where one column fits, the 40 entries of the cut folder end with the line mn_mehr, which starts nothing.
+                using (var u = new Untermenue(x, Thema.DunkelT, 1f, 20, 12.5f))
+                {
+                    var gestartet = new List<Eintrag>();
+                    u.Starten += gestartet.Add;
+                    u.ZeigenNeben(new Rectangle(100, 100, 200, 30), new Rectangle(0, 0, 1920, 1400));
+                    Assert.Equal(41 * 32 + 12, u.Height);
+                    Bedienung.Ausloesen(u, "OnMouseUp", Bedienung.Maus(40, 6 + 40 * 32 + 16));
+                    Assert.Empty(gestartet);
+                    Bedienung.Ausloesen(u, "OnMouseUp", Bedienung.Maus(40, 6 + 39 * 32 + 16));
+                    Assert.Equal("d39", gestartet.Single().Name);
+                    u.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void VorschauKlapptOrdnerAufUndSpieltAb()
+        {
+            var e = new Einstellungen { MenueVerzoegerung = 0, MenueEffekt = "aufrollen", MenueTempo = "langsam", MenueRechts = new List<Eintrag>() };
+            e.MenueEintraege = new List<Eintrag> { new Eintrag { Name = "Werkzeuge", Typ = "stapel", Kinder = new List<Eintrag> { new Eintrag { Name = "Shell", Ziel = "/bin/sh" } } } };
+            var bild = new MenueBild(e, MenueFenster.ThemaVon(e), 1f);
+            using (var f = new Form { ClientSize = new Size(bild.Groesse.Width + 40, bild.Groesse.Height + 40) })
+            using (var v = new MenueVorschau { E = e, Width = bild.Groesse.Width + 40, Height = bild.Groesse.Height + 40 })
+            {
+                f.Controls.Add(v);
+                f.Show();
+                Func<Bitmap> malen = () =>
+                {
+                    var bm = new Bitmap(v.Width, v.Height);
+                    using (var g = Graphics.FromImage(bm)) Bedienung.Ausloesen(v, "OnPaint", new PaintEventArgs(g, v.ClientRectangle));
+                    return bm;
+                };
+                // Drawn at full size, bottom centre: the pointer rests on the stack.
+                RectangleF feld = bild.Punkte.First(p => p.IstOrdner).Feld;
+                int x0 = (v.Width - bild.Groesse.Width) / 2, y0 = v.Height - 8 - bild.Groesse.Height;
+                Point mitte = new Point(x0 + (int)(feld.X + feld.Width / 2), y0 + (int)(feld.Y + feld.Height / 2));
+                Color vorher;
+                using (Bitmap b = malen()) vorher = b.GetPixel(mitte.X, mitte.Y);
+                Bedienung.Ausloesen(v, "OnMouseMove", Bedienung.Maus(mitte.X, mitte.Y));
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(15); }
+                var klapper = (OrdnerAufklapper)typeof(MenueVorschau).GetField("klapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(v);
+                Assert.True(klapper.Offen);
+                // A click beside the menu plays the effect from its start again.
+                Bedienung.Ausloesen(v, "OnMouseClick", Bedienung.Maus(2, 2));
+                using (Bitmap b = malen()) Assert.NotEqual(vorher, b.GetPixel(mitte.X, mitte.Y));
+            }
+        }
+
+        [Fact]
         public void AnheftenFolgtDenDateien()
         {
             using (var d = new Datenordner())
