@@ -6,8 +6,9 @@ using System.Windows.Forms;
 namespace DalnoNia
 {
     /// <summary>
-    /// Das Häkchen im Stil des Themas: ein runder Kasten, daneben der Text. Geaendert meldet nur,
-    /// was der Nutzer umschaltet, nicht einen Wert, den der Aufbau der Seite setzt.
+    /// Das Häkchen im Stil des Themas: ein runder Kasten, daneben der Text, der bei Bedarf
+    /// umbricht. Geaendert meldet nur, was der Nutzer umschaltet, nicht einen Wert, den der
+    /// Aufbau der Seite setzt.
     /// </summary>
     internal sealed class LanvedorHaken : Control
     {
@@ -48,7 +49,8 @@ namespace DalnoNia
             Graphics g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.Clear(Grund ?? (Parent != null ? Parent.BackColor : T.Bg));
-            float k = Height / 30f;
+            // Der Kasten ist eine Textzeile hoch, auf jeder Zeilenhöhe gleich groß.
+            float k = Font.Height / 18f;
             float kasten = 18 * k;
             var r = new RectangleF(2 * k, (Height - kasten) / 2f, kasten, kasten);
             using (GraphicsPath p = LeistenZeichner.Rund(r, 4 * k))
@@ -61,7 +63,7 @@ namespace DalnoNia
                     g.DrawLines(pen, new[] { new PointF(r.X + kasten * 0.24f, r.Y + kasten * 0.52f), new PointF(r.X + kasten * 0.43f, r.Y + kasten * 0.72f), new PointF(r.X + kasten * 0.78f, r.Y + kasten * 0.3f) });
             int tx = (int)(r.Right + 10 * k);
             TextRenderer.DrawText(g, Text, Font, new Rectangle(tx, 0, Width - tx, Height), Enabled ? T.Text : T.Text3,
-                TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
         }
     }
 }

@@ -6,10 +6,13 @@ namespace DalnoNia
         /// The text of key k in the chosen language. An unknown key comes back as itself, so no
         /// caller sees an exception for a missing text.
         /// </summary>
-        public static string Get(string k)
+        public static string Get(string k) => Get(k, Englisch);
+
+        /// <summary>The text of key k in the given language, whatever language the program shows.</summary>
+        public static string Get(string k, bool englisch)
         {
             if (k == null || !T.TryGetValue(k, out string[] t)) return k ?? "";
-            return t[Englisch ? 1 : 0];
+            return t[englisch ? 1 : 0];
         }
     }
 }

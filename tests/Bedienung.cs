@@ -4,10 +4,10 @@ using System.Windows.Forms;
 
 namespace DalnoNia.Tests
 {
-    /// <summary>Calls a control's protected event method, as a click or key press of the user does.</summary>
+    /// <summary>Calls a control's protected event method (or WndProc), as a click, key press or message does.</summary>
     internal static class Bedienung
     {
-        public static void Ausloesen(object ziel, string methode, EventArgs e)
+        public static void Ausloesen(object ziel, string methode, object e)
         {
             MethodInfo m = null;
             for (Type t = ziel.GetType(); m == null && t != null; t = t.BaseType)

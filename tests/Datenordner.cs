@@ -17,6 +17,15 @@ namespace DalnoNia.Tests
             Environment.SetEnvironmentVariable("LANVEDOR_TASKPRO_DATEN", Pfad);
         }
 
+        /// <summary>A folder in it with files d00.txt, d01.txt, ...</summary>
+        public string OrdnerMit(int dateien)
+        {
+            string ordner = Path.Combine(Pfad, "Viele");
+            Directory.CreateDirectory(ordner);
+            for (int i = 0; i < dateien; i++) File.WriteAllText(Path.Combine(ordner, "d" + i.ToString("00") + ".txt"), "x");
+            return ordner;
+        }
+
         public void Dispose()
         {
             Lizenz.ProbeRegistryLoeschen();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -167,9 +166,7 @@ namespace DalnoNia.Tests
         {
             using (var dn = new Datenordner())
             {
-                string ordner = Path.Combine(dn.Pfad, "Viele");
-                Directory.CreateDirectory(ordner);
-                for (int i = 0; i < 50; i++) File.WriteAllText(Path.Combine(ordner, "d" + i.ToString("00") + ".txt"), "");
+                string ordner = dn.OrdnerMit(50);
                 var e = Zwei(out _, out Eintrag stapel);
                 e.DockAnzeige = "fest";
                 stapel.Kinder.Add(new Eintrag { Name = "Viele", Ziel = ordner });
@@ -244,19 +241,17 @@ namespace DalnoNia.Tests
         }
 
         [Fact]
-        public void PapierkorbUndKurztaste()
+        public void KurztasteLoestNurBeiIhrerMeldungAus()
         {
-            Assert.True(Papierkorb.Ist(new Eintrag { Ziel = "shell:::{645FF040-5081-101B-9F08-00AA002F954E}" }));
-            Assert.False(Papierkorb.Ist(new Eintrag { Ziel = @"C:\" }));
-            Assert.False(Papierkorb.Ist(new Eintrag()));
-            var k = new Kurztaste(() => { });
-            k.Setzen(true);
-            Assert.True(k.Aktiv);
-            k.Setzen(false);
-            Assert.False(k.Aktiv);
-            k.Setzen(true);
-            k.Dispose();
-            Assert.False(k.Aktiv);
+            int gedrueckt = 0;
+            using (var k = new Kurztaste(() => gedrueckt++))
+            {
+                var empfaenger = (Control)typeof(Kurztaste).GetField("empfaenger", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(k);
+                // WM_HOTKEY with the program's own id, then with another one.
+                foreach (int id in new[] { 0x4C54, 7 })
+                    Bedienung.Ausloesen(empfaenger, "WndProc", Message.Create(empfaenger.Handle, 0x0312, (IntPtr)id, IntPtr.Zero));
+            }
+            Assert.Equal(1, gedrueckt);
         }
     }
 }

@@ -74,10 +74,7 @@ namespace DalnoNia.Tests
         {
             using (var d = new Datenordner())
             {
-                string ordner = Path.Combine(d.Pfad, "Viele");
-                Directory.CreateDirectory(ordner);
-                for (int i = 0; i < 45; i++) File.WriteAllText(Path.Combine(ordner, "d" + i.ToString("00") + ".txt"), "x");
-                var x = new Eintrag { Name = "Viele", Ziel = ordner };
+                var x = new Eintrag { Name = "Viele", Ziel = d.OrdnerMit(45) };
                 var arbeit = new Rectangle(0, 0, 1920, 1040);
                 using (var u = new Untermenue(x, Thema.DunkelT, 1f, 32, 12.5f))
                 {
