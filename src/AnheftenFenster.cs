@@ -27,8 +27,9 @@ namespace DalnoNia
         {
             text=(text??"").Replace("\r\n","\n").Trim();
             // The search starts at index 1, so a marker at the very start of the text never cuts
-            // the result down to nothing. Null input becomes empty, and line breaks are normalised
-            // to "\n" first so the marker can match.
+            // the result down to nothing. Null input becomes empty and is returned as it is, and
+            // line breaks are normalised to "\n" first so the marker can match.
+            if (text=="") return text;
             int ab=text.IndexOf("\nLANVEDOR Task Pro ",1,StringComparison.Ordinal);
             // "\nVersion:" is only used as the cut point when the first marker does not occur at
             // all.

@@ -298,8 +298,8 @@ namespace DalnoNia
         {
             if (!Visible) { takt.Stop(); return; }
             if (schliesst) { Ausblenden(); return; }
-            // Max(1, dauer) keeps a zero duration from dividing by zero.
-            float t = (float)uhr.Elapsed.TotalMilliseconds / Math.Max(1, dauer);
+            // A zero duration (the probe's fast forward) counts as finished.
+            float t = dauer > 0 ? (float)uhr.Elapsed.TotalMilliseconds / dauer : 1;
             // While the opening effect runs there is no hover tracking and no click-outside check.
             if (t < 1)
             {

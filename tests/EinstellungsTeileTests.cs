@@ -67,6 +67,12 @@ namespace DalnoNia.Tests
                 Assert.Equal(jetzt, WasIstNeu.NurNeueste(alles));
             }
             Assert.Contains(Hilfe.Laden(false), t => t.Titel == "Was ist neu");
+            // Without any notes the window still opens.
+            bool gezeigt = false;
+            WasIstNeu.Probe = f => gezeigt = true;
+            try { WasIstNeu.Zeigen(Thema.DunkelT, 1f, "t", "u", null, "ok"); }
+            finally { WasIstNeu.Probe = null; }
+            Assert.True(gezeigt);
         }
 
         [Fact]

@@ -31,6 +31,24 @@ namespace DalnoNia.Tests
         }
 
         [Fact]
+        public void VorgespultesMenueFolgtDerMaus()
+        {
+            var e = new Einstellungen { MenueEffekt = "aufrollen", MenueTempo = "langsam" };
+            e.MenueVorbelegen();
+            using (var m = new MenueFenster(() => e))
+            {
+                m.probeCursor = new Point(200, 1075);
+                m.Oeffnen();
+                m.ProbeAbspielen();
+                // Once the opening has run to its end, the menu follows the pointer in it.
+                m.probeCursor = new Point(m.Left + m.Width / 2, m.Top + m.Height / 2);
+                for (int i = 0; i < 6; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                Assert.True(m.ProbeWarDrin);
+                m.Schliessen(true);
+            }
+        }
+
+        [Fact]
         public void WaehlenUndDauer()
         {
             string[] alle = { "aufrollen", "pixel", "kristall", "gleiten" };
