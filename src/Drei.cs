@@ -44,10 +44,11 @@ namespace DalnoNia
             try
             {
                 // Image.FromStream needs its stream to stay open for the image's lifetime. Copying
-                // into a new Bitmap lets the stream be disposed here. A missing resource gives a
-                // null stream and caches null.
+                // into a new Bitmap lets the stream and the decoded image be disposed here. A
+                // missing resource gives a null stream and caches null.
                 using (System.IO.Stream strom = typeof(Drei).Assembly.GetManifestResourceStream("drei." + name + ".png"))
-                    bild = strom == null ? null : new Bitmap(Image.FromStream(strom));
+                using (Image roh = strom == null ? null : Image.FromStream(strom))
+                    bild = roh == null ? null : new Bitmap(roh);
             }
             catch { bild = null; }
             Speicher[name] = bild;

@@ -332,7 +332,8 @@ namespace DalnoNia
                     }
                 }
             }
-            catch { }
+            // The next save replaces a file that failed to load, so a copy of it is kept aside.
+            catch { try { File.Copy(Datei, Datei + ".defekt", true); } catch { } }
             return Erststart();
         }
 

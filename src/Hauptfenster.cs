@@ -153,6 +153,7 @@ namespace DalnoNia {
                         g.FillRectangle(glanz, 0, 0, Width, Height);
                     }
                     g.Clip = alt;
+                    alt.Dispose();
                 }
                 using (Pen p = new Pen(Haupt ? Color.FromArgb(120, T.AccentH) : (ueber ? Color.FromArgb(140, T.Accent) : T.Line)))
                     g.DrawPath(p, gp);

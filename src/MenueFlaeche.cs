@@ -56,6 +56,7 @@ namespace DalnoNia
                 Glanz(r.Width * 0.1f, -r.Height * 0.08f, r.Width * 0.75f, r.Height * 0.65f, t.Leuchten ? 60 : 26);
                 Glanz(r.Width * 1.02f, r.Height * 1.08f, r.Width * 0.6f, r.Height * 0.6f, t.Leuchten ? 38 : 14);
                 g.Clip = oldClip;
+                oldClip.Dispose();
                 // The border gradient runs at 60° from strong accent to faint line colour.
                 using (var verlauf = new LinearGradientBrush(
                     new RectangleF(r.X - 1, r.Y - 1, r.Width + 2, r.Height + 2),

@@ -131,6 +131,8 @@ namespace DalnoNia
                 ImageScalingSize = new Size(sym, sym),
                 Font = new Font("Segoe UI", 12.5f * s, GraphicsUnit.Pixel)
             };
+            // The menu owns its font.
+            m.Disposed += (a, b) => m.Font.Dispose();
             Fuellen(m.Items, x, t, sym, s);
             return m;
         }
@@ -146,7 +148,7 @@ namespace DalnoNia
                 Eintrag kind = k;
                 ToolStripMenuItem mi = new ToolStripMenuItem(kind.Name, Symbole.Von(kind));
                 if (kind.IstStapel) Fuellen(mi.DropDownItems, kind, t, sym, s);
-                else mi.Click += (a, b) => { try { Symbole.Starten(kind); } catch { } };
+                else mi.Click += (a, b) => { try { Symbole.Starten(kind); } catch { LanvedorMeldung.Show(Texte.Get("fehlt", kind.Ziel), "DalnoNia", MessageBoxButtons.OK, MessageBoxIcon.Warning); } };
                 ToolStripDropDownMenu baum = mi.DropDown as ToolStripDropDownMenu;
                 // Every nested drop-down gets the same icon size and renderer.
                 if (baum != null) { baum.ImageScalingSize = new Size(sym, sym); baum.Renderer = new LanvedorMenue(t); }

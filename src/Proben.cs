@@ -1533,6 +1533,7 @@ namespace DalnoNia
     }
     // Auf den sichtbaren Rahmen zuschneiden.
     Bitmap spater = bild.Clone(new Rectangle(ganz.L - innen.L, ganz.T - innen.T, ganz.W, ganz.H), PixelFormat.Format32bppArgb);
+    bild.Dispose();
     bool gefund = TitelKnopf.StrichSuchen(ganz, oben, skala, out Point mitte, spater);
     // Sollstelle aus dem Innenbereich des Fensters.
     GetClientRect(h, out Native.RECT ci);
@@ -1555,6 +1556,7 @@ namespace DalnoNia
     Native.RECT unten = new Native.RECT { L = spalte2 - 34, T = ganz.T, R = spalte2 - 34 + 207, B = ganz.T + 48 };
     // Passes if nothing is found there, or if the hit lies at least 23 px away from that column.
     pruef(!TitelKnopf.StrichSuchen(ganz, unten, skala, out Point weg, spater) || Math.Abs(weg.X - spalte2) >= 23, "Maximieren-Kasten gilt nicht als Strich (" + weg + ")");
+    spater.Dispose();
    }
    catch (Exception ex) { pruef(false, "Ausnahme: " + ex.Message); }
    log.AppendLine(fehler == 0 ? "ALLES OK" : fehler + " FEHLER");

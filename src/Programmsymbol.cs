@@ -50,7 +50,14 @@ namespace DalnoNia
                 {
                     using (Graphics g = Graphics.FromImage(bild))
                         g.Clear(Color.FromArgb(24, 200, 255));
-                    return Icon.FromHandle(bild.GetHicon());
+                    // As above: the clone owns its data, so the handle is destroyed here.
+                    IntPtr h = bild.GetHicon();
+                    using (Icon roh = Icon.FromHandle(h))
+                    {
+                        Icon kopie = (Icon)roh.Clone();
+                        Native.DestroyIcon(h);
+                        return kopie;
+                    }
                 }
             }
         }
@@ -60,7 +67,8 @@ namespace DalnoNia
             // Loads at least 64 px and scales down, so small bitmaps are sampled from a larger
             // source.
             using (Icon icon = Holen(Math.Max(groesse, 64)))
-                return new Bitmap(icon.ToBitmap(), groesse, groesse);
+            using (Bitmap roh = icon.ToBitmap())
+                return new Bitmap(roh, groesse, groesse);
         }
     }
 }

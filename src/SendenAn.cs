@@ -72,11 +72,12 @@ namespace DalnoNia
             {
                 try
                 {
-                    // Blank and whitespace-only lines are dropped. Kept lines are not trimmed.
-                    ausbeute.AddRange(File.ReadAllLines(datei, Encoding.UTF8).Where(x => x.Trim() != ""));
-                    // A file whose read throws is not deleted, so it is tried again on the next
-                    // call.
+                    string[] zeilen = File.ReadAllLines(datei, Encoding.UTF8);
+                    // A file whose read or delete throws is not taken, so it is tried again on
+                    // the next call.
                     File.Delete(datei);
+                    // Blank and whitespace-only lines are dropped. Kept lines are not trimmed.
+                    ausbeute.AddRange(zeilen.Where(x => x.Trim() != ""));
                 }
                 catch { }
             }

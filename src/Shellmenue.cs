@@ -139,6 +139,7 @@ namespace DalnoNia
         {
             IntPtr pidl = IntPtr.Zero, menue = IntPtr.Zero;
             IContextMenu cm = null;
+            bool eigenerPunkt = false;
             var fenster = new Empfaenger();
             try
             {
@@ -172,8 +173,9 @@ namespace DalnoNia
                 // TPM_RETURNCMD returns the chosen ID instead of posting WM_COMMAND, and 0 when
                 // nothing is chosen.
                 int id = TrackPopupMenuEx(menue, TPM_RETURNCMD | TPM_RIGHTBUTTON, bildschirm.X, bildschirm.Y, fenster.Handle, IntPtr.Zero);
-                // An own entry with a null action does nothing.
-                if (id >= ERSTE_EIGENE_ID && id - ERSTE_EIGENE_ID < eigene.Count) eigene[id - ERSTE_EIGENE_ID].Item2?.Invoke();
+                // An own entry with a null action does nothing; what its action throws goes to
+                // the caller, since the menu was shown.
+                if (id >= ERSTE_EIGENE_ID && id - ERSTE_EIGENE_ID < eigene.Count) { eigenerPunkt = true; eigene[id - ERSTE_EIGENE_ID].Item2?.Invoke(); }
                 else if (id >= ERSTE_SHELL_ID && id <= LETZTE_SHELL_ID)
                 {
                     // INVOKECOMMANDINFOEX mit PTINVOKE + Unicode; lpVerbW zusätzlich zu lpVerb setzen.
@@ -190,7 +192,7 @@ namespace DalnoNia
                 // True also when the menu was cancelled. False means the menu could not be shown.
                 return true;
             }
-            catch { return false; }
+            catch when (!eigenerPunkt) { return false; }
             finally
             {
                 // The menu, pidl, COM object and window are released on every path, including
@@ -242,6 +244,7 @@ namespace DalnoNia
         public static bool ProbeAusfuehren(string ziel, string punkt)
         {
             IntPtr pidl = IntPtr.Zero, menue = IntPtr.Zero;
+            IContextMenu cm = null;
             try
             {
                 if (SHParseDisplayName(ShellName(ziel), IntPtr.Zero, out pidl, 0, out _) != 0) return false;
@@ -249,7 +252,7 @@ namespace DalnoNia
                 if (SHBindToParent(pidl, ref iid, out IShellFolder folder, out IntPtr kind) != 0) return false;
                 var iidM = typeof(IContextMenu).GUID;
                 if (folder.GetUIObjectOf(IntPtr.Zero, 1, new[] { kind }, ref iidM, IntPtr.Zero, out object o) != 0) return false;
-                var cm = (IContextMenu)o;
+                cm = (IContextMenu)o;
                 menue = CreatePopupMenu();
                 cm.QueryContextMenu(menue, 0, ERSTE_SHELL_ID, LETZTE_SHELL_ID, CMF_NORMAL);
                 for (int i = 0; i < GetMenuItemCount(menue); i++)
@@ -271,6 +274,7 @@ namespace DalnoNia
             {
                 if (menue != IntPtr.Zero) DestroyMenu(menue);
                 if (pidl != IntPtr.Zero) Marshal.FreeCoTaskMem(pidl);
+                if (cm != null) Marshal.ReleaseComObject(cm);
             }
         }
     }

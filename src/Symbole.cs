@@ -333,7 +333,7 @@ namespace DalnoNia
             ProcessStartInfo si = new ProcessStartInfo(ziel) { UseShellExecute = true };
             if (!string.IsNullOrWhiteSpace(e.Argumente)) si.Arguments = e.Argumente;
             if (File.Exists(ziel)) si.WorkingDirectory = Path.GetDirectoryName(ziel);
-            Process.Start(si);
+            Process.Start(si)?.Dispose();
         }
     }
 }

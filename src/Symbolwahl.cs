@@ -127,11 +127,10 @@ namespace DalnoNia
             using (FolderBrowserDialog ordner = new FolderBrowserDialog { Description = Texte.Get("kategorie_ordner") })
             {
                 if (ordner.ShowDialog(this) != DialogResult.OK) return;
-                // A category with the same name, compared with case, is replaced. It is already
-                // gone if Anlegen throws.
-                e.Kategorien.RemoveAll(k => k.Name == name);
+                // A category with the same name, compared with case, is replaced. It stays if
+                // Anlegen throws.
                 Cursor = Cursors.WaitCursor;
-                try { e.Kategorien.Add(Bibliotheken.Anlegen(name, ordner.SelectedPath)); }
+                try { Kategorie neu = Bibliotheken.Anlegen(name, ordner.SelectedPath); e.Kategorien.RemoveAll(k => k.Name == name); e.Kategorien.Add(neu); }
                 finally { Cursor = Cursors.Default; }
             }
             try { e.Speichern(); } catch { }

@@ -542,6 +542,8 @@ namespace DalnoNia
             einstellungen.Glyphe = "\uE897";
             einstellungen.Grund = T.Panel;
             tipp.SetToolTip(einstellungen, Texte.Get("menu_info"));
+            // A rebuild disposes the controls, and with them the tooltips made for them.
+            einstellungen.Disposed += (a, b) => tipp.Dispose();
             LanvedorKnopf menueRechts = Knopf("", rechts - zw - 8, 10, zw, () => {
                 // Already on a settings page, this button keeps that page and only rebuilds.
                 if (!InEinstellungen) { seite = "allgemein"; }
@@ -904,7 +906,9 @@ namespace DalnoNia
             liste.MouseDown += ListeMausRunter;
             liste.MouseMove += ListeZiehen;
             liste.SelectedIndexChanged += (a, b) => liste.Invalidate();
-            new ToolTip { InitialDelay = 800 }.SetToolTip(liste, Texte.Get("ziehen_hinweis"));
+            ToolTip listenTipp = new ToolTip { InitialDelay = 800 };
+            listenTipp.SetToolTip(liste, Texte.Get("ziehen_hinweis"));
+            liste.Disposed += (a, b) => { knopfTipp.Dispose(); listenTipp.Dispose(); };
             Controls.Add(liste);
 
             // The new ListBox has no selection yet, so Gewaehlt is null here and the list starts
@@ -935,7 +939,9 @@ namespace DalnoNia
             int vy = ky;
             Ueberschrift(Texte.Get("vorschau"), vx + 16, vy, vorW - 32);
             menueVorschau = new MenueVorschau { E = e, T = T, Skala = sk, Left = S(vx + 16), Top = S(vy + 32), Width = S(vorW - 32), Height = S(Unten - 16 - (vy + 32)) };
-            new ToolTip().SetToolTip(menueVorschau, Texte.Get("mn_vorschau_tipp"));
+            ToolTip vorschauTipp = new ToolTip();
+            vorschauTipp.SetToolTip(menueVorschau, Texte.Get("mn_vorschau_tipp"));
+            menueVorschau.Disposed += (a, b) => vorschauTipp.Dispose();
             Controls.Add(menueVorschau);
 
             // Drei Spalten: linke Menüspalte, rechte Menüspalte, Ganzes.
@@ -1267,6 +1273,7 @@ namespace DalnoNia
             {
                 LanvedorHaken frei = Haken(Texte.Get("dock_reservieren"), x2, y, sb, e.DockReservieren, v => { e.DockReservieren = v; Speichern(); });
                 tipp.SetToolTip(frei, Texte.Get("dock_reservieren_tipp"));
+                frei.Disposed += (a, b) => tipp.Dispose();
                 y += 36;
             }
             y = HakenZeile(x2, y, sb, Texte.Get("dock_vollbild"), e.DockVollbild, v => { e.DockVollbild = v; Speichern(); });
