@@ -473,7 +473,7 @@ namespace DalnoNia
             // KartenSchliessen runs inside this initializer, before the loop below moves the
             // controls to the stage, because it measures the cards from this form's own Controls
             // collection.
-            Buehne knocheDieBuehne = new Buehne
+            Buehne buehne = new Buehne
             {
                 Width = S(W), Height = S(H),
                 BackColor = T.Bg,
@@ -487,18 +487,18 @@ namespace DalnoNia
                 // Labels and pictures inside the sidebar get the sidebar colour instead of a
                 // transparent background.
                 if (c.Right <= S(SB) && (c is Label || c is PictureBox)) { c.BackColor = T.Panel; }
-                knocheDieBuehne.Controls.Add(c);
+                buehne.Controls.Add(c);
             }
             // The stage is centred when the client is larger in one direction, which happens when
             // sk was reduced to fit the other.
-            knocheDieBuehne.Location = new Point(
-                Math.Max(0, (ClientSize.Width - knocheDieBuehne.Width) / 2),
-                Math.Max(0, (ClientSize.Height - knocheDieBuehne.Height) / 2));
-            Controls.Add(knocheDieBuehne);
-            knocheDieBuehne.AllowDrop = true;   // Dateien können überall auf der Bühne abgelegt werden
+            buehne.Location = new Point(
+                Math.Max(0, (ClientSize.Width - buehne.Width) / 2),
+                Math.Max(0, (ClientSize.Height - buehne.Height) / 2));
+            Controls.Add(buehne);
+            buehne.AllowDrop = true;   // Dateien können überall auf der Bühne abgelegt werden
             // The stage passes this as sender, so its drops are never tied to a list row.
-            knocheDieBuehne.DragEnter += (a, b2) => ZiehenRein(this, b2);
-            knocheDieBuehne.DragDrop += (a, b2) => Abgelegt(this, b2);
+            buehne.DragEnter += (a, b2) => ZiehenRein(this, b2);
+            buehne.DragDrop += (a, b2) => Abgelegt(this, b2);
             ResumeLayout();
             baut = false;
             // With redraw off, invalidation is lost, so drawing is switched back on and a full
@@ -994,7 +994,7 @@ namespace DalnoNia
             y += 32;
             y = FeldZeile(gx, y, sb, Texte.Get("mn_effekt"), new[] { "aufrollen", "pixel", "kristall", "gleiten", "zufall", "aus" }, new[] { Texte.Get("mn_fx_aufrollen"), Texte.Get("mn_fx_pixel"), Texte.Get("mn_fx_kristall"), Texte.Get("mn_fx_gleiten"), Texte.Get("mn_fx_zufall"), Texte.Get("mn_fx_aus") }, e.MenueEffekt, v => { e.MenueEffekt = v; Speichern(); menueVorschau?.Abspielen(); });
             y = FeldZeile(gx, y, sb, Texte.Get("mn_tempo"), new[] { "schnell", "mittel", "langsam" }, new[] { Texte.Get("tempo_schnell"), Texte.Get("tempo_mittel"), Texte.Get("tempo_langsam") }, e.MenueTempo, v => { e.MenueTempo = v; Speichern(); menueVorschau?.Abspielen(); });
-            y = FeldZeile(gx, y, sb, Texte.Get("mn_design"), new[] { "programm" }.Concat(Thema.Designs.Select(d => d.Item1)).ToArray(), new[] { Texte.Get("mn_design_programm") }.Concat(Thema.Designs.Select(d => Texte.Englisch ? d.Item3 : d.Item2)).ToArray(), e.MenueDesign, v => { e.MenueDesign = v; Speichern(); menueVorschau?.Abspielen(); });
+            y = FeldZeile(gx, y, sb, Texte.Get("mn_design"), new[] { "programm" }.Concat(Thema.Designs.Select(d => d.key)).ToArray(), new[] { Texte.Get("mn_design_programm") }.Concat(Thema.Designs.Select(d => Texte.Englisch ? d.en : d.de)).ToArray(), e.MenueDesign, v => { e.MenueDesign = v; Speichern(); menueVorschau?.Abspielen(); });
             y = FeldZeile(gx, y, sb, Texte.Get("mn_lage"), new[] { "neben", "unter" }, new[] { Texte.Get("mn_lage_neben"), Texte.Get("mn_lage_unter") }, e.MenueLage == "unter" ? "unter" : "neben", v => { e.MenueLage = v; Speichern(); menueVorschau?.Neu(); });
             int[] verz = { 0, 80, 150, 300, 500 };
             y = FeldZeile(gx, y, sb, Texte.Get("mn_verz"), verz.Select(v => v.ToString()).ToArray(), verz.Select(v => v.ToString() + " ms").ToArray(), (verz.Contains(e.MenueVerzoegerung) ? e.MenueVerzoegerung : 150).ToString(), v => { e.MenueVerzoegerung = int.Parse(v); Speichern(); });
@@ -1247,8 +1247,8 @@ namespace DalnoNia
             y = ky;
             Ueberschrift(Texte.Get("gr_dock_verhalten"), x2, y, sb);
             y += 32;
-            bool scrollbar = e.DockKante != "taskleiste" && e.DockKante != "desktop";
-            if (scrollbar)
+            bool freieKante = e.DockKante != "taskleiste" && e.DockKante != "desktop";
+            if (freieKante)
             {
                 y = Feld(x2, y, sb, Texte.Get("dock_anzeige"), new[] { "auto", "fest" }, new[] { Texte.Get("anzeige_auto"), Texte.Get("anzeige_fest") }, e.DockAnzeige ?? "auto",
                     v => { e.DockAnzeige = v; Speichern(); BeginInvoke(new Action(Aufbauen)); });   // Zeilen danach ein/aus
@@ -1260,7 +1260,7 @@ namespace DalnoNia
 
             // The delays apply only to the automatic display. The fixed display instead offers
             // reserving space.
-            if (scrollbar && e.DockAnzeige != "fest")
+            if (freieKante && e.DockAnzeige != "fest")
             {
                 int[] verz = { 0, 100, 200, 400, 700 };
                 y = Feld(x2, y, sb, Texte.Get("dock_verz"), verz.Select(v => v.ToString()).ToArray(), verz.Select(v => v + " ms").ToArray(), (verz.Contains(e.DockVerzoegerung) ? e.DockVerzoegerung : 200).ToString(),
@@ -1269,7 +1269,7 @@ namespace DalnoNia
                 y = Feld(x2, y, sb, Texte.Get("dock_weg"), weg.Select(v => v.ToString()).ToArray(), weg.Select(v => v + " ms").ToArray(), (weg.Contains(e.DockWegZeit) ? e.DockWegZeit : 500).ToString(),
                     v => { e.DockWegZeit = int.Parse(v); Speichern(); });
             }
-            if (scrollbar && e.DockAnzeige == "fest")
+            if (freieKante && e.DockAnzeige == "fest")
             {
                 LanvedorHaken frei = Haken(Texte.Get("dock_reservieren"), x2, y, sb, e.DockReservieren, v => { e.DockReservieren = v; Speichern(); });
                 tipp.SetToolTip(frei, Texte.Get("dock_reservieren_tipp"));
@@ -1628,11 +1628,11 @@ namespace DalnoNia
             text.HandleCreated += (a, b) => Native.ThemaSetzen(text.Handle, T.Dunkel ? "DarkMode_Explorer" : "Explorer");
             if (themen.Count > 0)
             {
-                var themen2 = themen[hilfeThema];
+                var abschnitt = themen[hilfeThema];
                 text.SelectionFont = Px(13, FontStyle.Bold);
                 text.SelectionColor = T.Accent;
-                text.AppendText(themen2.Titel + "\n\n");
-                foreach (string ab in themen2.Absaetze)
+                text.AppendText(abschnitt.Titel + "\n\n");
+                foreach (string ab in abschnitt.Absaetze)
                 {
                     text.SelectionFont = Px(10.5f);
                     text.SelectionColor = T.Text;
@@ -1886,25 +1886,25 @@ namespace DalnoNia
 
             // A stack shows its child count on the second line instead of a target.
             string zweite = e.IstStapel ? Texte.Get("stapel_zeile", (e.Kinder ?? new List<Eintrag>()).Count) : e.Ziel;
-            Color z3 = T.Text3;
+            Color zweiteFarbe = T.Text3;
             // A missing icon replaces the second line with the warning text in amber.
             if (!Bibliotheken.Vorhanden(e.Symbol))
             {
                 zweite = Texte.Get("symbol_fehlt");
-                z3 = Color.FromArgb(210, 154, 52);
+                zweiteFarbe = Color.FromArgb(210, 154, 52);
             }
             using (Font mittel = new Font("Segoe UI", 12 * sk, GraphicsUnit.Pixel))
             {
-                TextRenderer.DrawText(g, zweite, mittel, namenR, z3, TextFormatFlags.PathEllipsis | TextFormatFlags.NoPadding);
+                TextRenderer.DrawText(g, zweite, mittel, namenR, zweiteFarbe, TextFormatFlags.PathEllipsis | TextFormatFlags.NoPadding);
 
                 // Pille rechts mit der Art: Programm / Ordner / Ort / Stapel.
                 string art = e.IstStapel ? Texte.Get("art_stapel") : (MenueInhalt.IstOrdner(e) ? Texte.Get("art_ordner") : (Shellmenue.Passt(e) ? Texte.Get("art_ort") : Texte.Get("art_programm")));
                 Size artG = TextRenderer.MeasureText(art, mittel);
                 // The pill is right-aligned 26 px from the edge and sized to its text plus 14.
                 Rectangle artR = new Rectangle(a.Bounds.Right - artG.Width - S(26), a.Bounds.Y + (a.Bounds.Height - S(22)) / 2, artG.Width + S(14), S(22));
-                using (var weg = LeistenZeichner.Rund(artR, S(11)))
+                using (var pfad = LeistenZeichner.Rund(artR, S(11)))
                 {
-                    using (SolidBrush falsch = new SolidBrush(Color.FromArgb(T.Dunkel ? 38 : 28, T.Accent))) { g.FillPath(falsch, weg); }
+                    using (SolidBrush pille = new SolidBrush(Color.FromArgb(T.Dunkel ? 38 : 28, T.Accent))) { g.FillPath(pille, pfad); }
                 }
                 TextRenderer.DrawText(g, art, mittel, artR, T.Accent, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
             }
@@ -1980,7 +1980,7 @@ namespace DalnoNia
             // gives 4 rows, with items 4 to 6 in the second column.
             int zeilen = (alle.Count + spalten - 1) / spalten;
             int spw = 300;
-            Form datei = new Form
+            Form dialog = new Form
             {
                 Text = Texte.Get("orte_titel"),
                 FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false,
@@ -1994,9 +1994,9 @@ namespace DalnoNia
             // its work synchronously.
             try
             {
-                datei.ClientSize = new Size(S(KL + spalten * spw + KL), S(66 + zeilen * 34 + 64));
-                datei.HandleCreated += (a, b) => Native.DunkleTitelleiste(datei.Handle, T.Dunkel);
-                datei.Controls.Add(new Label { Text = Texte.Get("orte_hinweis"), Left = S(20), Top = S(12), Width = S(spalten * spw), Height = S(46), ForeColor = T.Text2 });
+                dialog.ClientSize = new Size(S(KL + spalten * spw + KL), S(66 + zeilen * 34 + 64));
+                dialog.HandleCreated += (a, b) => Native.DunkleTitelleiste(dialog.Handle, T.Dunkel);
+                dialog.Controls.Add(new Label { Text = Texte.Get("orte_hinweis"), Left = S(20), Top = S(12), Width = S(spalten * spw), Height = S(46), ForeColor = T.Text2 });
                 var felder = new List<(Systemorte.Ort, LanvedorHaken)>();
                 for (int i = 0; i < alle.Count; i++)
                 {
@@ -2005,23 +2005,23 @@ namespace DalnoNia
                     // A place starts checked when the target list already holds its target,
                     // compared case-insensitively.
                     LanvedorHaken haken = new LanvedorHaken { Text = alle[i].Name, Left = S(KL + sp * spw + 30), Top = S(66 + reihe * 34), Width = S(spw - 40), Height = S(30), An = l.Any(x => string.Equals(x.Ziel, alle[i].Ziel, StringComparison.OrdinalIgnoreCase)), T = T, Font = Font };
-                    datei.Controls.Add(bild);
-                    datei.Controls.Add(haken);
+                    dialog.Controls.Add(bild);
+                    dialog.Controls.Add(haken);
                     felder.Add((alle[i], haken));
                 }
                 int yUnten = 66 + zeilen * 34 + 16;
                 LanvedorKnopf ok = new LanvedorKnopf { Text = Texte.Get("ok"), Left = S(KL + spalten * spw - 120), Top = S(yUnten), Width = S(120), Height = S(32), Haupt = true, T = T };
-                ok.Click += (a, b) => { datei.DialogResult = DialogResult.OK; };
+                ok.Click += (a, b) => { dialog.DialogResult = DialogResult.OK; };
                 LanvedorKnopf abbrechen = new LanvedorKnopf { Text = Texte.Get("abbrechen"), Left = S(KL + spalten * spw - 250), Top = S(yUnten), Width = S(120), Height = S(32), T = T };
-                abbrechen.Click += (a, b) => { datei.DialogResult = DialogResult.Cancel; };
-                datei.Controls.Add(ok);
-                datei.Controls.Add(abbrechen);
+                abbrechen.Click += (a, b) => { dialog.DialogResult = DialogResult.Cancel; };
+                dialog.Controls.Add(ok);
+                dialog.Controls.Add(abbrechen);
                 // Testweg: statt den Dialog zu zeigen, Fenster und Haken an die Probe geben.
-                if (OrteProbe != null) { OrteProbe(datei, felder.Select(x => x.Item2).ToList()); return; }
-                if (datei.ShowDialog(this) != DialogResult.OK) { return; }
+                if (OrteProbe != null) { OrteProbe(dialog, felder.Select(x => x.Item2).ToList()); return; }
+                if (dialog.ShowDialog(this) != DialogResult.OK) { return; }
                 OrteUebernehmen(felder.Select(x => (x.Item1, x.Item2.An)).ToList());
             }
-            finally { ((IDisposable)datei)?.Dispose(); }
+            finally { ((IDisposable)dialog)?.Dispose(); }
         }
 
         // Die Ortswahl für Tests.
@@ -2281,14 +2281,14 @@ namespace DalnoNia
             if (liste == null || sender != liste) { return; }
 
             // Am Rand weiterrollen, damit lange Listen zum Ziel gelangen.
-            Point ich = liste.PointToClient(new Point(a.X, a.Y));
+            Point punkt = liste.PointToClient(new Point(a.X, a.Y));
             int rand = liste.ItemHeight / 2;
             // Hovering within half a row of the top or bottom edge scrolls by one row per drag
             // event.
-            if (ich.Y < rand && liste.TopIndex > 0) { liste.TopIndex--; liste.Invalidate(); }
-            else if (ich.Y > liste.ClientSize.Height - rand && liste.TopIndex < liste.Items.Count - 1) { liste.TopIndex++; liste.Invalidate(); }
+            if (punkt.Y < rand && liste.TopIndex > 0) { liste.TopIndex--; liste.Invalidate(); }
+            else if (punkt.Y > liste.ClientSize.Height - rand && liste.TopIndex < liste.Items.Count - 1) { liste.TopIndex++; liste.Invalidate(); }
 
-            int index = liste.IndexFromPoint(ich);
+            int index = liste.IndexFromPoint(punkt);
             // The placeholder row of an empty list is never a drop target.
             if (index >= zeilen.Count) { index = -1; }
             if (index != ziehZiel)
@@ -2473,10 +2473,10 @@ namespace DalnoNia
         {
             // A hidden window is shown and messages are pumped once so it has painted.
             if (!Visible) { Show(); Application.DoEvents(); }
-            using (Bitmap rechteck = new Bitmap(Width, Height))
+            using (Bitmap alles = new Bitmap(Width, Height))
             {
                 // Das ganze Fenster zeichnen...
-                DrawToBitmap(rechteck, new Rectangle(0, 0, Width, Height));
+                DrawToBitmap(alles, new Rectangle(0, 0, Width, Height));
                 // DrawToBitmap includes the frame, so the client area is cut out at the screen
                 // origin of the client minus the window position. The caller owns the returned
                 // bitmap.
@@ -2485,7 +2485,7 @@ namespace DalnoNia
                 Bitmap bild = new Bitmap(ClientSize.Width, ClientSize.Height);
                 using (Graphics g = Graphics.FromImage(bild))
                 {
-                    g.DrawImage(rechteck, new Rectangle(0, 0, bild.Width, bild.Height),
+                    g.DrawImage(alles, new Rectangle(0, 0, bild.Width, bild.Height),
                         new Rectangle(oben.X - Left, oben.Y - Top, bild.Width, bild.Height), GraphicsUnit.Pixel);
                 }
                 return bild;
