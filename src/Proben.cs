@@ -264,13 +264,13 @@ namespace DalnoNia
     // finden, wurde der Befehl ausgefuehrt.
     string lw = Path.GetPathRoot(Environment.SystemDirectory);
     // Takes the last menu entry. With no entries, an empty string is passed on.
-    string erste = Shellmenue.ProbePunkte(lw).LastOrDefault() ?? "";
-    bool fuehrt = Shellmenue.ProbeAusfuehren(lw, erste);
+    string letzte = Shellmenue.ProbePunkte(lw).LastOrDefault() ?? "";
+    bool fuehrt = Shellmenue.ProbeAusfuehren(lw, letzte);
     IntPtr dlg = IntPtr.Zero;
-    System.Diagnostics.Stopwatch wardt = System.Diagnostics.Stopwatch.StartNew();
+    System.Diagnostics.Stopwatch uhr = System.Diagnostics.Stopwatch.StartNew();
     // Polls up to 8 s in 100 ms steps. DoEvents keeps this thread's messages flowing while
     // waiting.
-    while (dlg == IntPtr.Zero && wardt.ElapsedMilliseconds < 8000)
+    while (dlg == IntPtr.Zero && uhr.ElapsedMilliseconds < 8000)
     {
      Application.DoEvents();
      System.Threading.Thread.Sleep(100);
@@ -283,7 +283,7 @@ namespace DalnoNia
            { dlg = h; return false; }
            return true; }, IntPtr.Zero);
     }
-    pruef(fuehrt && dlg != IntPtr.Zero, "Windows-Menue fuehrt aus: \"" + erste + "\" von " + lw + " geoeffnet (verdeckt)");
+    pruef(fuehrt && dlg != IntPtr.Zero, "Windows-Menue fuehrt aus: \"" + letzte + "\" von " + lw + " geoeffnet (verdeckt)");
     // Das Fenster wieder schliessen.
     if (dlg != IntPtr.Zero) Native.PostMessage(dlg, 0x010, IntPtr.Zero, IntPtr.Zero);
    }
@@ -965,11 +965,11 @@ namespace DalnoNia
     es.MenueLinksArt = "liste"; es.MenueRechtsArt = "kacheln";
     es.MenueLinksPx = 20; es.MenueRechtsPx = 32;
     es.MenueLinksText = 100; es.MenueRechtsText = 100;
-    Einstellungen nura = new Einstellungen();
-    nura.MenueEintraege = new List<Eintrag>();
-    nura.MenueRechts = es.MenueRechts;
-    // nura has an empty left list and shares the right list with es, so no folder may appear.
-    ok(new MenueBild(nura, t, 1f).Punkte.All(p => !p.IstOrdner), "Leere Spalte faellt weg");
+    Einstellungen nurRechts = new Einstellungen();
+    nurRechts.MenueEintraege = new List<Eintrag>();
+    nurRechts.MenueRechts = es.MenueRechts;
+    // nurRechts has an empty left list and shares the right list with es, so no folder may appear.
+    ok(new MenueBild(nurRechts, t, 1f).Punkte.All(p => !p.IstOrdner), "Leere Spalte faellt weg");
 
     // Alles leer.
     Einstellungen nirgends = new Einstellungen(); nirgends.MenueEintraege = new List<Eintrag>(); nirgends.MenueRechts = new List<Eintrag>();
@@ -1000,16 +1000,16 @@ namespace DalnoNia
     Size gr = bild.Groesse;
     // One point lies near the bottom-left, 70 px right of the work area's left edge and 5 px above
     // the screen bottom. The other lies just inside the top-right corner of the work area.
-    Point unten_rechts = MenueFenster.Lage(gr, bildschirm, new Point(be.Left + 70, bildschirm.Bounds.Bottom - 5));
+    Point unten_links = MenueFenster.Lage(gr, bildschirm, new Point(be.Left + 70, bildschirm.Bounds.Bottom - 5));
     Point oben_rechts = MenueFenster.Lage(gr, bildschirm, new Point(be.Right - 3, be.Top + 3));
-    ok(be.Contains(new Rectangle(unten_rechts, gr)) && be.Contains(new Rectangle(oben_rechts, gr)),
-        "Menue bleibt im Arbeitsbereich " + unten_rechts + " " + oben_rechts);
+    ok(be.Contains(new Rectangle(unten_links, gr)) && be.Contains(new Rectangle(oben_rechts, gr)),
+        "Menue bleibt im Arbeitsbereich " + unten_links + " " + oben_rechts);
 
     // Bündig an der Taskleiste.
     Native.Taskleiste(out int taskrand, out int taskdicke);
     // Checked only when Taskleiste reports edge 3; for any other edge the check passes. In that
     // case the menu's bottom must sit exactly at the screen bottom minus the taskbar thickness.
-    ok(taskrand != 3 || unten_rechts.Y + gr.Height == bildschirm.Bounds.Bottom - taskdicke, "Menue liegt buendig auf der Taskleiste (Rand " + taskrand + ", Dicke " + taskdicke + ", Bildschirm " + bildschirm.Bounds + ", Arbeitsbereich " + bildschirm.WorkingArea + ")");
+    ok(taskrand != 3 || unten_links.Y + gr.Height == bildschirm.Bounds.Bottom - taskdicke, "Menue liegt buendig auf der Taskleiste (Rand " + taskrand + ", Dicke " + taskdicke + ", Bildschirm " + bildschirm.Bounds + ", Arbeitsbereich " + bildschirm.WorkingArea + ")");
 
     // Effekte: Zwischenstände auf dunklem Grund als Bilder, am Ende steht
     // das fertige Bild.
@@ -1091,11 +1091,11 @@ namespace DalnoNia
     ok(m.ProbeWarDrin && m.Visible, "Maus war im Menue, Menue noch offen");
 
     // Maus verlässt Menü und Taskleiste: das Menü klappt zu.
-    Point odr = new Point(be.Left + be.Width / 2, be.Top + 5);
-    m.ProbeTakt(odr);
+    Point draussen = new Point(be.Left + be.Width / 2, be.Top + 5);
+    m.ProbeTakt(draussen);
     // After 720 ms outside both menu and taskbar plus one more tick, the menu must be closed.
     System.Threading.Thread.Sleep(720);
-    m.ProbeTakt(odr);
+    m.ProbeTakt(draussen);
     ok(!m.Offen, "Maus verlaesst Menue und Taskleiste: Menue klappt zu");
 
     m.Schliessen(true);
@@ -1220,19 +1220,19 @@ namespace DalnoNia
      while (w.ElapsedMilliseconds < 1500) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
      // These are static counters. Only their growth during the quiet 2 s window counts, after 1.5
      // s of settling.
-     int vor = Hauptfenster.Neuaufbauten, vorHandle = Hauptfenster.Zeichnungen;
+     int vor = Hauptfenster.Neuaufbauten, vorZeichnungen = Hauptfenster.Zeichnungen;
      w.Restart();
      while (w.ElapsedMilliseconds < 2000) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
      ok(Hauptfenster.Neuaufbauten == vor, "Hauptfenster: nach dem Start kein weiterer Neuaufbau (" + (Hauptfenster.Neuaufbauten - vor) + ")");
      // At most two repaints in two seconds.
-     ok(Hauptfenster.Zeichnungen - vorHandle <= 2, "Hauptfenster: steht still, " + (Hauptfenster.Zeichnungen - vorHandle) + " Neuzeichnungen in 2 s");
+     ok(Hauptfenster.Zeichnungen - vorZeichnungen <= 2, "Hauptfenster: steht still, " + (Hauptfenster.Zeichnungen - vorZeichnungen) + " Neuzeichnungen in 2 s");
      fm.SeiteZeigen("menue");
      w.Restart();
      while (w.ElapsedMilliseconds < 1200) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
-     vorHandle = Hauptfenster.Zeichnungen;
+     vorZeichnungen = Hauptfenster.Zeichnungen;
      w.Restart();
      while (w.ElapsedMilliseconds < 2000) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
-     ok(Hauptfenster.Zeichnungen - vorHandle <= 2, "Seite Menue: steht still, " + (Hauptfenster.Zeichnungen - vorHandle) + " Neuzeichnungen in 2 s");
+     ok(Hauptfenster.Zeichnungen - vorZeichnungen <= 2, "Seite Menue: steht still, " + (Hauptfenster.Zeichnungen - vorZeichnungen) + " Neuzeichnungen in 2 s");
     }
 
     // LANVEDOR-Meldung: ohne Windows-Rahmen, als Bild festgehalten.
@@ -1284,14 +1284,14 @@ namespace DalnoNia
      fm.CreateControl(); fm.Show(); Application.DoEvents();
 
      // Seite Menü in zwei Designs und Sprachen.
-     foreach ((string sp, string de) in new[] { ("lanvedor", "de"), ("hell", "en") })
+     foreach ((string design, string sprache) in new[] { ("lanvedor", "de"), ("hell", "en") })
      {
       // These are the same list objects as in es. The fresh lists assigned after the screenshots
       // keep the additions below out of es.
-      lis.Sprache = de; lis.Design = sp; lis.MenueEintraege = es.MenueEintraege; lis.MenueRechts = es.MenueRechts;
+      lis.Sprache = sprache; lis.Design = design; lis.MenueEintraege = es.MenueEintraege; lis.MenueRechts = es.MenueRechts;
       fm.SeiteZeigen("menue");
       Application.DoEvents();
-      using (Bitmap b = fm.AlsBild()) b.Save(Path.Combine(ordner, "seite-menue-" + sp + "-" + de + ".png"), ImageFormat.Png);
+      using (Bitmap b = fm.AlsBild()) b.Save(Path.Combine(ordner, "seite-menue-" + design + "-" + sprache + ".png"), ImageFormat.Png);
      }
      lis.MenueEintraege = new List<Eintrag>(); lis.MenueRechts = new List<Eintrag>();
      fm.ProbeSpalte("links");
@@ -1532,9 +1532,9 @@ namespace DalnoNia
      g.ReleaseHdc(dc);
     }
     // Auf den sichtbaren Rahmen zuschneiden.
-    Bitmap spater = bild.Clone(new Rectangle(ganz.L - innen.L, ganz.T - innen.T, ganz.W, ganz.H), PixelFormat.Format32bppArgb);
+    Bitmap zugeschnitten = bild.Clone(new Rectangle(ganz.L - innen.L, ganz.T - innen.T, ganz.W, ganz.H), PixelFormat.Format32bppArgb);
     bild.Dispose();
-    bool gefund = TitelKnopf.StrichSuchen(ganz, oben, skala, out Point mitte, spater);
+    bool gefund = TitelKnopf.StrichSuchen(ganz, oben, skala, out Point mitte, zugeschnitten);
     // Sollstelle aus dem Innenbereich des Fensters.
     GetClientRect(h, out Native.RECT ci);
     Point eins = new Point(0, 0);
@@ -1548,15 +1548,15 @@ namespace DalnoNia
     pruef(gefund && Math.Abs(mitte.Y - soll) <= 2 * skala + 1, "Minimieren-Strich gefunden: " + mitte + " (soll y " + soll + ")");
     pruef(gefund && Math.Abs(mitte.X - soll2) <= 3, "Strich in der Minimieren-Spalte (x " + mitte.X + ", soll " + soll2 + ")");
     // Saving the picture is optional, so a failure here is not counted.
-    try { spater.Save(Path.Combine(Path.GetDirectoryName(datei), "strich.png"), ImageFormat.Png); } catch { }
+    try { zugeschnitten.Save(Path.Combine(Path.GetDirectoryName(datei), "strich.png"), ImageFormat.Png); } catch { }
     // Die Spalte des Maximieren-Kastens: kein Strich, also Ablehnung statt
     // eines falschen Treffers.
     int spalte2 = soll2 + 69;
     // A 207 × 48 px area starting 34 px left of that column.
     Native.RECT unten = new Native.RECT { L = spalte2 - 34, T = ganz.T, R = spalte2 - 34 + 207, B = ganz.T + 48 };
     // Passes if nothing is found there, or if the hit lies at least 23 px away from that column.
-    pruef(!TitelKnopf.StrichSuchen(ganz, unten, skala, out Point weg, spater) || Math.Abs(weg.X - spalte2) >= 23, "Maximieren-Kasten gilt nicht als Strich (" + weg + ")");
-    spater.Dispose();
+    pruef(!TitelKnopf.StrichSuchen(ganz, unten, skala, out Point weg, zugeschnitten) || Math.Abs(weg.X - spalte2) >= 23, "Maximieren-Kasten gilt nicht als Strich (" + weg + ")");
+    zugeschnitten.Dispose();
    }
    catch (Exception ex) { pruef(false, "Ausnahme: " + ex.Message); }
    log.AppendLine(fehler == 0 ? "ALLES OK" : fehler + " FEHLER");
