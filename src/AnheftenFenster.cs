@@ -605,8 +605,8 @@ namespace DalnoNia
                 // reicht 0.5 and lifts the icon by 11 × S. Once Fertig is set, the lift is always
                 // 0.
                 float hoch=(float)(1-(1-(1-reicht)*(1-reicht)))*44*S;
-                using (var ernst=Programmsymbol.Bild((int)dg))
-                g.DrawImage(ernst,new RectangleF(dx,dy-hoch,dg,dg));
+                using (var logo=Programmsymbol.Bild((int)dg))
+                g.DrawImage(logo,new RectangleF(dx,dy-hoch,dg,dg));
                 dx+=dg+18*S;
                 using (var b=new SolidBrush(Color.FromArgb(70,T.Text2)))
                 for (int i=0;i<5;i++)

@@ -733,8 +733,8 @@ namespace DalnoNia
             if (!takt.Enabled) takt.Start();       // damit die Felder wieder zurückschrumpfen
             if (!(e.Data.GetData(DataFormats.FileDrop) is string[] dateien)) return;
             var liste = einst().Eintraege;
-            var loch = Treffer(PointToClient(new Point(e.X, e.Y)));
-            var ziel = loch >= 0 && loch < liste.Count ? liste[loch] : null;
+            var i = Treffer(PointToClient(new Point(e.X, e.Y)));
+            var ziel = i >= 0 && i < liste.Count ? liste[i] : null;
             // The recycle bin is checked before the lock, so recycling works while locked.
             if (ziel != null && Papierkorb.Ist(ziel)) { Papierkorb.Verschieben(dateien, Handle, false); return; }
             if (einst().Gesperrt) return;

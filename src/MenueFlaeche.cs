@@ -13,16 +13,16 @@ namespace DalnoNia
             // A corner is rounded unless it touches the docked edge. For example, kante 2 squares
             // the top-right and bottom-right corners. Any other value, including -1, rounds all
             // four.
-            bool od = kante != 0 && kante != 1, oo = kante != 1 && kante != 2;
-            bool ou = kante != 2 && kante != 3, ol = kante != 3 && kante != 0;
+            bool obenLinks = kante != 0 && kante != 1, obenRechts = kante != 1 && kante != 2;
+            bool untenRechts = kante != 2 && kante != 3, untenLinks = kante != 3 && kante != 0;
             float d = rad * 2;
             var pfad = new GraphicsPath();
             // A zero-length line keeps the square corner point in the figure, so the connecting
             // edges meet there.
-            if (od) pfad.AddArc(r.X, r.Y, d, d, 180, 90); else pfad.AddLine(r.X, r.Y, r.X, r.Y);
-            if (oo) pfad.AddArc(r.Right - d, r.Y, d, d, 270, 90); else pfad.AddLine(r.Right, r.Y, r.Right, r.Y);
-            if (ou) pfad.AddArc(r.Right - d, r.Bottom - d, d, d, 0, 90); else pfad.AddLine(r.Right, r.Bottom, r.Right, r.Bottom);
-            if (ol) pfad.AddArc(r.X, r.Bottom - d, d, d, 90, 90); else pfad.AddLine(r.X, r.Bottom, r.X, r.Bottom);
+            if (obenLinks) pfad.AddArc(r.X, r.Y, d, d, 180, 90); else pfad.AddLine(r.X, r.Y, r.X, r.Y);
+            if (obenRechts) pfad.AddArc(r.Right - d, r.Y, d, d, 270, 90); else pfad.AddLine(r.Right, r.Y, r.Right, r.Y);
+            if (untenRechts) pfad.AddArc(r.Right - d, r.Bottom - d, d, d, 0, 90); else pfad.AddLine(r.Right, r.Bottom, r.Right, r.Bottom);
+            if (untenLinks) pfad.AddArc(r.X, r.Bottom - d, d, d, 90, 90); else pfad.AddLine(r.X, r.Bottom, r.X, r.Bottom);
             pfad.CloseFigure();
             return pfad;
         }

@@ -138,12 +138,12 @@ namespace DalnoNia
         }
         private static void Fuellen(ToolStripItemCollection items, Eintrag x, Thema t, int sym, float s)
         {
-            bool _;
+            bool gekuerzt;
             // Separators are dropped.
-            List<Eintrag> kk = MenueInhalt.Kinder(x, out _).Where(k => !k.IstTrenner).ToList();
-            if (kk.Count == 0)
+            List<Eintrag> kinder = MenueInhalt.Kinder(x, out gekuerzt).Where(k => !k.IstTrenner).ToList();
+            if (kinder.Count == 0)
                 items.Add(new ToolStripMenuItem(Texte.Get("mn_ordner_leer")) { Enabled = false });
-            foreach (var k in kk)
+            foreach (var k in kinder)
             {
                 Eintrag kind = k;
                 ToolStripMenuItem mi = new ToolStripMenuItem(kind.Name, Symbole.Von(kind));
@@ -155,7 +155,7 @@ namespace DalnoNia
                 items.Add(mi);
             }
             // When Kinder sets its flag, a disabled mn_mehr line ends the list.
-            if (_) items.Add(new ToolStripMenuItem(Texte.Get("mn_mehr")) { Enabled = false });
+            if (gekuerzt) items.Add(new ToolStripMenuItem(Texte.Get("mn_mehr")) { Enabled = false });
         }
 
         public void Dispose()

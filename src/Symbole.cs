@@ -210,9 +210,9 @@ namespace DalnoNia
             // Großes Symbol (48 px) aus der Systemliste holen, wenn vorhanden.
             try
             {
-                Guid iikIds = new Guid("46EB5926-582E-4017-9FDF-E8998DAA0950"); // IImageList
+                Guid iid = new Guid("46EB5926-582E-4017-9FDF-E8998DAA0950"); // IImageList
                 IntPtr listePtr;
-                if (Native.SHGetImageList(SHIL_EXTRALARGE, ref iikIds, out listePtr) == 0)
+                if (Native.SHGetImageList(SHIL_EXTRALARGE, ref iid, out listePtr) == 0)
                 {
                     // Returned icon handles must be destroyed after copying, as below.
                     IntPtr hi = Native.ImageList_GetIcon(listePtr, info.iIcon, 0);

@@ -322,17 +322,16 @@ namespace DalnoNia
             // attempt, and a second click during a download does nothing.
             if (updateLaeuft || Update.NeueVersion == "") return;
             Thema th = Thema.Aus(einst.Design);
-            float teiler = Native.MonitorDpiVon(Cursor.Position) / 96f;
+            float skala = Native.MonitorDpiVon(Cursor.Position) / 96f;
 
             string hinweis = Update.Hinweis.Trim();
             
-            if (!WasIstNeu.Zeigen(th, teiler, Texte.Get("upd_neu", Update.NeueVersion),
+            if (!WasIstNeu.Zeigen(th, skala, Texte.Get("upd_neu", Update.NeueVersion),
                     Texte.Get("wn_du_nutzt", Program.Version), hinweis == "" ? Texte.Get("wn_kein_text") : hinweis,
                     Texte.Get("wn_installieren")))
                 return;
             updateLaeuft = true;
-            // This local shadows the main-window field.
-            Form fenster = new Form
+            Form fortschritt = new Form
             {
                 Text = "DalnoNia – Update", FormBorderStyle = FormBorderStyle.FixedDialog,
                 MaximizeBox = false, MinimizeBox = false, StartPosition = FormStartPosition.CenterScreen,
@@ -341,15 +340,15 @@ namespace DalnoNia
             };
             Label info = new Label { Text = Texte.Get("upd_laedt", Update.NeueVersion), Left = 20, Top = 20, Width = 400, Height = 24, ForeColor = th.Text };
             ProgressBar leiste = new ProgressBar { Left = 20, Top = 56, Width = 400, Height = 20, Style = ProgressBarStyle.Marquee };
-            fenster.Controls.Add(info); fenster.Controls.Add(leiste);
-            fenster.HandleCreated += (a, e) => { Native.DunkleTitelleiste(fenster.Handle, th.Dunkel); };
-            fenster.Show();
+            fortschritt.Controls.Add(info); fortschritt.Controls.Add(leiste);
+            fortschritt.HandleCreated += (a, e) => { Native.DunkleTitelleiste(fortschritt.Handle, th.Dunkel); };
+            fortschritt.Show();
             string pfad = null; string fehler = null;
             Task.Run(() => { try { fehler = Update.Holen(pz => ui.Post(delegate {
                                             // Negative progress keeps the marquee style. The value
                                             // is capped at 100, and the check skips updates after
                                             // the progress window is gone.
-                                            if (pz >= 0 && !fenster.IsDisposed)
+                                            if (pz >= 0 && !fortschritt.IsDisposed)
                                             {
                                                 leiste.Style = ProgressBarStyle.Continuous;
                                                 leiste.Value = Math.Min(100, pz);
@@ -361,7 +360,7 @@ namespace DalnoNia
                     // pfad and fehler are written by the task and read here after it ends. The
                     // tray exits only when both download and start report no error.
                     updateLaeuft = false;
-                    if (!fenster.IsDisposed) fenster.Close();
+                    if (!fortschritt.IsDisposed) fortschritt.Close();
                     if (fehler == null) fehler = Update.Starten(pfad);
                     if (fehler != null) LanvedorMeldung.Show(Texte.Get("upd_fehler", fehler), "DalnoNia",
                         MessageBoxButtons.OK, MessageBoxIcon.Exclamation);

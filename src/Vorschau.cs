@@ -108,9 +108,9 @@ namespace DalnoNia
             if (f.Length != E.Eintraege.Count) f = DockZeichner.Eins(E.Eintraege.Count);
             // Clearing the fields leaves mouse moves with nothing to hit.
             if (E.Eintraege.Count == 0) { felder = new RectangleF[0]; return; }
-            string kWer = E.DockKante ?? "oben";
+            string kante = E.DockKante ?? "oben";
             // A missing edge counts as "oben", and any unknown value lands on 3.
-            int k = kWer == "links" ? 0 : kWer == "rechts" ? 2 : kWer == "oben" ? 1 : 3;
+            int k = kante == "links" ? 0 : kante == "rechts" ? 2 : kante == "oben" ? 1 : 3;
             bool waag = DockZeichner.Waagrecht(k);
             int real = Math.Max(24, Math.Min(96, E.DockPx));
             float s = Skala;
