@@ -281,7 +281,6 @@ namespace DalnoNia
             public int InhaltHoehe(int breite)
             {
                 int h=0;
-                using (var fett=new Font("Segoe UI Semibold",12f*s,GraphicsUnit.Pixel))
                 foreach (var k in karten)
                 {
                     h+=P(14);

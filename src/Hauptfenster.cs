@@ -596,7 +596,7 @@ namespace DalnoNia
         private void HauptmenueZeigen(Control an)
         {
             ContextMenuStrip m = new ContextMenuStrip { Renderer = new LanvedorMenue(T), ShowImageMargin = false, Font = Font };
-            Action<string, Action> punkt = (text, a) => m.Items.Add(text, (Image)null, (x, y) => a());
+            Action<string, Action> punkt = (text, a) => m.Items.Add(text, null, (x, y) => a());
             Action<string> hin = ziel => { seite = ziel; Aufbauen(); };
             punkt(Texte.Get("sb_leiste"), () => hin("symbole"));
             punkt(Texte.Get("mn_seite"), () => hin("menue"));
@@ -1528,7 +1528,7 @@ namespace DalnoNia
             // Die Einstellungen darunter in drei Spalten.
             int sb = SpaltenBreite;
             int x1 = Spalte(0), x2 = Spalte(1), x3 = Spalte(2);
-            int y = ky + 32 + vorH + NAECHSTE;
+            int y;
 
             // ====== Spalte 1: Vergrößern ======
             y = ky + 32 + vorH + NAECHSTE;
@@ -2021,7 +2021,7 @@ namespace DalnoNia
                 if (dialog.ShowDialog(this) != DialogResult.OK) { return; }
                 OrteUebernehmen(felder.Select(x => (x.Item1, x.Item2.An)).ToList());
             }
-            finally { ((IDisposable)dialog)?.Dispose(); }
+            finally { dialog.Dispose(); }
         }
 
         // Die Ortswahl für Tests.
@@ -2090,7 +2090,7 @@ namespace DalnoNia
             // Zuklappen: die Anzeige hat wieder so viele Zeilen wie am Anfang.
             Umschalten(st);
             pruefe(zeilen.Count == vorher, "Zuklappen");
-            return log.ToString() + (fehler == 0 ? "" : "");
+            return log.ToString();
         }
 
         // Übernimmt die Häkchen: neu angehakte Orte kommen hinzu, abgehakte fallen weg.

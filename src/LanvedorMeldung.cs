@@ -85,8 +85,7 @@ namespace DalnoNia {
                     bx -= 120;
                     LanvedorKnopf b = new LanvedorKnopf { Text = txt, Haupt = akzent, T = t,
                         Left = P(bx), Top = P(hoehe), Width = P(120), Height = P(36), Font = Font, Grund = t.Panel };
-                    DialogResult d2 = dr;
-                    b.Click += delegate { DialogResult = d2; Close(); };
+                    b.Click += delegate { DialogResult = dr; Close(); };
                     Controls.Add(b);
                     if (akzent) AcceptButton = null;
                     bx -= 10;

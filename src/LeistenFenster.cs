@@ -837,9 +837,8 @@ namespace DalnoNia
             // A null child list is treated as empty and shows a disabled placeholder.
             var kinder = stapel.Kinder ?? new List<Eintrag>();
             if (kinder.Count == 0) items.Add(new ToolStripMenuItem(Texte.Get("stapel_leer")) { Enabled = false });
-            foreach (var k in kinder)
+            foreach (var kind in kinder)
             {
-                var kind = k;
                 var mi = new ToolStripMenuItem(kind.Name, Symbole.Von(kind))
                 { Padding = new Padding(0, (int)(4 * Skala), 0, (int)(4 * Skala)) };
                 // Nested stacks become submenus recursively and get no click action.

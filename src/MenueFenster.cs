@@ -118,7 +118,7 @@ namespace DalnoNia
             T = ThemaVon(e);
             // Reading Handle creates the window handle if it does not exist yet; the value itself
             // is not used.
-            IntPtr dummy = Handle;
+            _ = Handle;
             Point maus = Maus;
             Screen b = Screen.FromPoint(maus);
             // Der Maßstab kommt vom Monitor, nicht vom Programm.
@@ -220,7 +220,7 @@ namespace DalnoNia
         /// <summary>Die Kante, an der die Taskleiste sitzt, oder -1.</summary>
         internal static int LeistenKante(Screen bs)
         {
-            return Native.Taskleiste(out int kante, out int größe) ? kante : -1;
+            return Native.Taskleiste(out int kante, out _) ? kante : -1;
         }
         /// <summary>Die Arbeitsfläche ohne die Taskleiste.</summary>
         internal static Rectangle Flaeche(Screen bs)

@@ -143,9 +143,8 @@ namespace DalnoNia
             List<Eintrag> kinder = MenueInhalt.Kinder(x, out gekuerzt).Where(k => !k.IstTrenner).ToList();
             if (kinder.Count == 0)
                 items.Add(new ToolStripMenuItem(Texte.Get("mn_ordner_leer")) { Enabled = false });
-            foreach (var k in kinder)
+            foreach (Eintrag kind in kinder)
             {
-                Eintrag kind = k;
                 ToolStripMenuItem mi = new ToolStripMenuItem(kind.Name, Symbole.Von(kind));
                 if (kind.IstStapel) Fuellen(mi.DropDownItems, kind, t, sym, s);
                 else mi.Click += (a, b) => { try { Symbole.Starten(kind); } catch { LanvedorMeldung.Show(Texte.Get("fehlt", kind.Ziel), "DalnoNia", MessageBoxButtons.OK, MessageBoxIcon.Warning); } };

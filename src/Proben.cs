@@ -32,21 +32,20 @@ namespace DalnoNia
   {
    StringBuilder log = new StringBuilder();
    int fehler = 0;
-   // Eigener Testordner, damit die echten Bibliotheken des Benutzers
-   // unangetastet bleiben.
-   string biro = ordner;
    // Checked before anything is created. 9 marks this case, 1 failed checks, 0 success.
    if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LANVEDOR_TASKPRO_DATEN")))
    {
     Console.WriteLine("LANVEDOR_TASKPRO_DATEN fehlt");
     return 9;
    }
-   Directory.CreateDirectory(biro);
+   // Eigener Testordner, damit die echten Bibliotheken des Benutzers
+   // unangetastet bleiben.
+   Directory.CreateDirectory(ordner);
 
    Einstellungen es = new Einstellungen();
 
    // 1. Anlegen: eine Kopie unter AppData, Symbole dorthin umgebogen.
-   string original = Anlegen(biro, "sammlung-a", ref log, ref fehler);
+   string original = Anlegen(ordner, "sammlung-a", ref log, ref fehler);
    Kategorie k = Bibliotheken.Anlegen("Sammlung A", original);
    es.Kategorien.Add(k);
    List<string> kopie = Symbole.InOrdner(k.Ordner, 800);
@@ -71,10 +70,10 @@ namespace DalnoNia
 
    // 3. Original verschoben: Rückfrage, nach dem Zuweisen wandert das
    //    Neue hinein, nichts geht verloren.
-   string original2 = Anlegen(biro, "sammlung-b", ref log, ref fehler);
+   string original2 = Anlegen(ordner, "sammlung-b", ref log, ref fehler);
    Kategorie k2 = Bibliotheken.Anlegen("Sammlung B", original2);
    es.Kategorien.Add(k2);
-   string neuerOrt = Path.Combine(biro, "verschoben-b");
+   string neuerOrt = Path.Combine(ordner, "verschoben-b");
    // Directory.Move throws when the target exists, so a leftover from an earlier run is removed
    // first.
    if (Directory.Exists(neuerOrt)) Directory.Delete(neuerOrt, true);
@@ -96,13 +95,13 @@ namespace DalnoNia
    // 4. Datei weg: wird erkannt, zeigt Standard.
    Eintrag kaputt = new Eintrag();
    kaputt.Name = "Weg"; kaputt.Ziel = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-   kaputt.Symbol = Path.Combine(biro, "gibt-es-nicht.ico");
+   kaputt.Symbol = Path.Combine(ordner, "gibt-es-nicht.ico");
    Pruef(!Bibliotheken.Vorhanden(kaputt.Symbol), "Datei fehlt: wird erkannt (Hinweis in der Liste)", ref log, ref fehler);
    Bitmap ersatz = Symbole.Von(kaputt);
    Pruef(ersatz != null && Farbig(ersatz), "Datei fehlt: Standardsymbol statt grau", ref log, ref fehler);
 
    // 5. Altbestand: Zuweisung im Originalordner wird umgebogen.
-   string original3 = Anlegen(biro, "sammlung-alt", ref log, ref fehler);
+   string original3 = Anlegen(ordner, "sammlung-alt", ref log, ref fehler);
    // Built by hand, not with Bibliotheken.Anlegen, so Ordner still points at the original folder.
    Kategorie k3 = new Kategorie();
    k3.Name = "Alt"; k3.Ordner = original3;
@@ -127,7 +126,7 @@ namespace DalnoNia
    Pruef(kopiert.StartsWith(Bibliotheken.Wurzel) && File.Exists(kopiert),
        "Einzeln: Datei nach Bibliotheken\\Einzeln kopiert", ref log, ref fehler);
 
-   File.WriteAllText(Path.Combine(biro, "bibprobe.txt"), log.ToString(), Encoding.UTF8);
+   File.WriteAllText(Path.Combine(ordner, "bibprobe.txt"), log.ToString(), Encoding.UTF8);
    return fehler > 0 ? 1 : 0;
   }
 
@@ -341,7 +340,7 @@ namespace DalnoNia
           && buehne.Right <= f.ClientSize.Width && buehne.Bottom <= f.ClientSize.Height
           && buehne.Width >= f.ClientSize.Width - 2 && buehne.Height >= f.ClientSize.Height - 2
           && f.Font.Size <= 13.333333f * skala + 0.1f;
-      Rectangle? lage = buehne == null ? (Rectangle?)null : buehne.Bounds;
+      Rectangle? lage = buehne?.Bounds;
       pruef(fuellt, "Maximiert: Seite fuellt das ganze Fenster, Schrift bleibt normal ("
           + f.Font.Size.ToString("0.0") + " px, " + lage + " in " + f.ClientSize + ")");
      }
@@ -655,7 +654,7 @@ namespace DalnoNia
    es.Eintraege.Add(programm); es.Eintraege.Add(ordner);
    DockFenster d = new DockFenster(() => es, () => Thema.Aus("lanvedor"));
    // null stands for a click on free space.
-   foreach ((string name, Eintrag ziel) in new[] { ("Programm", programm), ("Ordner", ordner), ("Freie Flaeche", (Eintrag)null) })
+   foreach ((string name, Eintrag ziel) in new[] { ("Programm", programm), ("Ordner", ordner), ("Freie Flaeche", null) })
    {
     Console.WriteLine("== " + name);
     using (ContextMenuStrip m = d.KontextmenueProbe(ziel)) Ausgeben(m.Items, "  ");

@@ -279,9 +279,7 @@ namespace DalnoNia
                     if (s == DialogResult.Yes) { k.Quelle = ""; }
                     else
                     {
-                        FolderBrowserDialog ordner = new FolderBrowserDialog();
-                        ordner.Description = Texte.Get("original_suchen", k.Name);
-                        using (FolderBrowserDialog d = ordner)
+                        using (FolderBrowserDialog d = new FolderBrowserDialog { Description = Texte.Get("original_suchen", k.Name) })
                         {
                             if (d.ShowDialog(besitzer) == DialogResult.OK)
                             {

@@ -122,12 +122,11 @@ namespace DalnoNia
             // and the scale halves, while at 0.2 it stays at 0.3.
             float pass = Math.Min(1f, Math.Min(nadel / lang, kreuz / dick));
             if (pass < 1f) s *= Math.Max(0.3f, pass);
-            Size dx = Size;
             float vo = DockZeichner.Laenge(E.Eintraege, null, real, s), wo = DockZeichner.Laenge(E.Eintraege, f, real, s);
             // Centres by the unzoomed length, then shifts back half the growth: width 300, vo 200
             // and wo 240 give 50 - 20 = 30.
             float or = ((waag ? Width : Height) - vo) / 2f - (wo - vo) / 2f;
-            felder = DockZeichner.Malen(g, k, dx, or, 4f * s, E.Eintraege, E, real, s, T, f, hover, false, false, null, null, -1);
+            felder = DockZeichner.Malen(g, k, Size, or, 4f * s, E.Eintraege, E, real, s, T, f, hover, false, false, null, null, -1);
         }
     }
 }
