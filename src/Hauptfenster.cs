@@ -47,8 +47,8 @@ namespace DalnoNia
         /// <summary>
         /// The layout size in design units. Aufbauen never lets it fall below W0×H0.
         /// </summary>
-        private int W = 1180;
-        private int H = 720;
+        private int W = W0;
+        private int H = H0;
         private Vorschau vorschau;
         private bool baut;                  // während Aufbauen: Controls melden nichts
 
@@ -345,7 +345,7 @@ namespace DalnoNia
         {
             // Monitor DPI over 96, times the text size clamped to 70..200 %. Example: 144 DPI at
             // 115 % gives 1.725.
-            return Native.Dpi(Handle) / 96f * 1f * Math.Max(70, Math.Min(200, einst().Textgroesse)) / 100f;
+            return Native.Dpi(Handle) / 96f * KOMPAKT * Math.Max(70, Math.Min(200, einst().Textgroesse)) / 100f;
         }
 
         public void Aufbauen()
@@ -377,7 +377,7 @@ namespace DalnoNia
             {
                 // Sichtbar oder maximiert: der Inhalt füllt das Fenster, in der Enge wird verkleinert.
                 Size cs = gezeigt ? ClientSize : new Size(ar.Width, ar.Height - SystemInformation.CaptionHeight * (int)Math.Ceiling(Native.Dpi(Handle) / 96f));
-                float ms = Math.Min(cs.Width / 1180f, cs.Height / 720f);
+                float ms = Math.Min(cs.Width / (float)W0, cs.Height / (float)H0);
                 // If the window allows at least the normal scale, the scale stays and W/H grow to
                 // fill the window. Example: a 2000×1000 client at sk 1.25 gives ms 1.39, so W
                 // becomes 1600 and H 800. Otherwise sk shrinks so that 1180×720 fits.

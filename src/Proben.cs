@@ -990,7 +990,7 @@ namespace DalnoNia
     ok(soll.Count == 2 && soll[0].Name == "Unterordner" && !kurz, "Echter Ordner: Inhalt gelesen, Ordner zuerst (" + soll.Count + ")");
     // Index 3 is the Windows folder, which must hold enough entries to be cut to 40.
     MenueInhalt.Kinder(es.MenueEintraege[3], out kurz);
-    ok(kurz, "Grosser Ordner wird auf " + 40 + " gekuerzt");
+    ok(kurz, "Grosser Ordner wird auf " + MenueInhalt.HOECHSTENS + " gekuerzt");
     ok(MenueInhalt.Kinder(new Eintrag { Ziel = @"Z:\gibt\es\nicht" }, out kurz).Count == 0, "Fehlender Ordner: leer, kein Absturz");
 
     // Arbeitsbereich: unten links und oben rechts.
