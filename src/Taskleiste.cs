@@ -26,8 +26,9 @@ namespace DalnoNia
         private static extern IntPtr SHAppBarMessage(uint msg, ref APPBARDATA d);
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr FindWindow(string klasse, string titel);        // Wählt der Nutzer die Eigenschaft „Automatisch ausblenden“?
+        private static extern IntPtr FindWindow(string klasse, string titel);
 
+        // Wählt der Nutzer die Eigenschaft „Automatisch ausblenden“?
         public static bool Automatisch()
         {
             APPBARDATA info = new APPBARDATA();
