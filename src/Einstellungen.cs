@@ -357,14 +357,14 @@ namespace DalnoNia
             Directory.CreateDirectory(Ordner);
             // The settings are written to a side file first, so an interrupted write leaves the
             // previous settings file intact. A leftover side file is truncated by File.Create.
-            string zielSammel = Datei + ".neu";
-            using (FileStream f = File.Create(zielSammel))
+            string neueDatei = Datei + ".neu";
+            using (FileStream f = File.Create(neueDatei))
             using (XmlDictionaryWriter w = JsonReaderWriterFactory.CreateJsonWriter(f, Encoding.UTF8, true, true))   // einrückt
                 new DataContractJsonSerializer(typeof(Einstellungen)).WriteObject(w, this);
             // The writer is closed before this line, so the side file is complete. File.Replace
             // needs the target to exist, which is why a first save uses Move.
-            if (File.Exists(Datei)) File.Replace(zielSammel, Datei, null);
-            else File.Move(zielSammel, Datei);
+            if (File.Exists(Datei)) File.Replace(neueDatei, Datei, null);
+            else File.Move(neueDatei, Datei);
         }
 
         /// <summary>Die Symbolgröße in Pixeln, nach der gewählten Größe.</summary>

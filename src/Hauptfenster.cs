@@ -535,23 +535,23 @@ namespace DalnoNia
             int rechts = x0 + cw - zw;
             ToolTip tipp = new ToolTip { InitialDelay = 300 };
             // This button opens the "hilfe" page.
-            LanvedorKnopf einstellungen = Knopf("", rechts, 10, zw, () => {
+            LanvedorKnopf info = Knopf("", rechts, 10, zw, () => {
                 seite = "hilfe";
                 Aufbauen();
             });
-            einstellungen.Glyphe = "\uE897";
-            einstellungen.Grund = T.Panel;
-            tipp.SetToolTip(einstellungen, Texte.Get("menu_info"));
+            info.Glyphe = "\uE897";
+            info.Grund = T.Panel;
+            tipp.SetToolTip(info, Texte.Get("menu_info"));
             // A rebuild disposes the controls, and with them the tooltips made for them.
-            einstellungen.Disposed += (a, b) => tipp.Dispose();
-            LanvedorKnopf menueRechts = Knopf("", rechts - zw - 8, 10, zw, () => {
+            info.Disposed += (a, b) => tipp.Dispose();
+            LanvedorKnopf einstellungen = Knopf("", rechts - zw - 8, 10, zw, () => {
                 // Already on a settings page, this button keeps that page and only rebuilds.
                 if (!InEinstellungen) { seite = "allgemein"; }
                 Aufbauen();
             });
-            menueRechts.Glyphe = "\uE713";
-            menueRechts.Grund = T.Panel;
-            tipp.SetToolTip(menueRechts, Texte.Get("menu_einstellungen"));
+            einstellungen.Glyphe = "\uE713";
+            einstellungen.Grund = T.Panel;
+            tipp.SetToolTip(einstellungen, Texte.Get("menu_einstellungen"));
 
             if (InEinstellungen)
             {

@@ -329,8 +329,8 @@ namespace DalnoNia
             float ruheW = LeistenZeichner.Breite(e.Eintraege,
                 Enumerable.Repeat(1f, e.Eintraege.Count).ToArray(), e.SymbolPx, Skala);
             // Solange die Lupe wirkt, zählt auch die Höhe der vergrößerten Symbole.
-            float hDruck = mausU >= 0 ? e.SymbolPx * Skala * (Math.Max(100, e.Zoom) / 100f - 1f) : 0;
-            float h = slot + hDruck;
+            float hZoom = mausU >= 0 ? e.SymbolPx * Skala * (Math.Max(100, e.Zoom) / 100f - 1f) : 0;
+            float h = slot + hZoom;
             float ruhe = p.X - RuheLinks(e, fensterBreite);
             // 2 px of tolerance above the strip. Anything outside the resting width or height
             // yields -1.

@@ -312,11 +312,11 @@ namespace DalnoNia
             for (int i = 0; i < glanz.Length; i++)
             {
                 float soll = (i == hover || i == offen) ? 1f : 0f;
-                float end = soll - glanz[i];
+                float rest = soll - glanz[i];
                 // Each tick closes 28 % of the remaining gap, snapping once it is under 0.02;
                 // going from 0 to 1 takes about 12 ticks, roughly 180 ms.
-                if (Math.Abs(end) < 0.02f) glanz[i] = soll;
-                else { glanz[i] += end * 0.28f; noch = true; }
+                if (Math.Abs(rest) < 0.02f) glanz[i] = soll;
+                else { glanz[i] += rest * 0.28f; noch = true; }
             }
             if (streifen >= 0)
             {
@@ -510,9 +510,9 @@ namespace DalnoNia
                     a.SetColorMatrix(new System.Drawing.Imaging.ColorMatrix { Matrix33 = 1 - t });
                     // The image slides down by up to 10 px times the scale, e.g. s 1.5 and t 0.5
                     // give 7 px; its bottom is clipped.
-                    int hoch = (int)(t * 10 * s);
-                    g.DrawImage(fertig, new Rectangle(0, hoch, leinwand.Width, leinwand.Height - hoch), 0, 0,
-                                leinwand.Width, leinwand.Height - hoch, GraphicsUnit.Pixel, a);
+                    int versatz = (int)(t * 10 * s);
+                    g.DrawImage(fertig, new Rectangle(0, versatz, leinwand.Width, leinwand.Height - versatz), 0, 0,
+                                leinwand.Width, leinwand.Height - versatz, GraphicsUnit.Pixel, a);
                 }
                 Bild(leinwand, ort);
             }

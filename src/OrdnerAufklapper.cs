@@ -148,9 +148,9 @@ namespace DalnoNia
                 ToolStripMenuItem mi = new ToolStripMenuItem(kind.Name, Symbole.Von(kind));
                 if (kind.IstStapel) Fuellen(mi.DropDownItems, kind, t, sym, s);
                 else mi.Click += (a, b) => { try { Symbole.Starten(kind); } catch { LanvedorMeldung.Show(Texte.Get("fehlt", kind.Ziel), "DalnoNia", MessageBoxButtons.OK, MessageBoxIcon.Warning); } };
-                ToolStripDropDownMenu baum = mi.DropDown as ToolStripDropDownMenu;
+                ToolStripDropDownMenu untermenue = mi.DropDown as ToolStripDropDownMenu;
                 // Every nested drop-down gets the same icon size and renderer.
-                if (baum != null) { baum.ImageScalingSize = new Size(sym, sym); baum.Renderer = new LanvedorMenue(t); }
+                if (untermenue != null) { untermenue.ImageScalingSize = new Size(sym, sym); untermenue.Renderer = new LanvedorMenue(t); }
                 items.Add(mi);
             }
             // When Kinder sets its flag, a disabled mn_mehr line ends the list.

@@ -1519,11 +1519,11 @@ namespace DalnoNia
     int knbr = (int)(46 * skala);
     // Suchfenster: die drei Knopfspalten rechts oben.
     Native.RECT oben = new Native.RECT { L = ganz.R - 3 * knbr, T = ganz.T, R = ganz.R, B = ganz.T + (int)(32 * skala) };
-    Native.RECT innen;
-    Native.GetWindowRect(h, out innen);
+    Native.RECT fenster;
+    Native.GetWindowRect(h, out fenster);
     // PrintWindow draws the whole window rectangle, so the bitmap is sized from GetWindowRect
     // rather than from the visible frame.
-    Bitmap bild = new Bitmap(innen.W, innen.H, PixelFormat.Format32bppArgb);
+    Bitmap bild = new Bitmap(fenster.W, fenster.H, PixelFormat.Format32bppArgb);
     using (Graphics g = Graphics.FromImage(bild))
     {
      IntPtr dc = g.GetHdc();
@@ -1531,17 +1531,17 @@ namespace DalnoNia
      g.ReleaseHdc(dc);
     }
     // Auf den sichtbaren Rahmen zuschneiden.
-    Bitmap zugeschnitten = bild.Clone(new Rectangle(ganz.L - innen.L, ganz.T - innen.T, ganz.W, ganz.H), PixelFormat.Format32bppArgb);
+    Bitmap zugeschnitten = bild.Clone(new Rectangle(ganz.L - fenster.L, ganz.T - fenster.T, ganz.W, ganz.H), PixelFormat.Format32bppArgb);
     bild.Dispose();
     bool gefund = TitelKnopf.StrichSuchen(ganz, oben, skala, out Point mitte, zugeschnitten);
     // Sollstelle aus dem Innenbereich des Fensters.
     GetClientRect(h, out Native.RECT ci);
-    Point eins = new Point(0, 0);
-    ClientToScreen(h, ref eins);
+    Point ursprung = new Point(0, 0);
+    ClientToScreen(h, ref ursprung);
     // Expected positions are fixed pixel offsets from the client area and are not scaled by skala.
     // y is 33 px below the client top. x is 207 − 34 = 173 px left of the client's right edge.
-    int soll = eins.Y + 33;
-    int soll2 = eins.X + ci.R - 207 + 34;
+    int soll = ursprung.Y + 33;
+    int soll2 = ursprung.X + ci.R - 207 + 34;
     // Vertical tolerance grows with DPI as 2 × skala + 1, for example 3.5 px at 125 %. The
     // horizontal tolerance stays at 3 px.
     pruef(gefund && Math.Abs(mitte.Y - soll) <= 2 * skala + 1, "Minimieren-Strich gefunden: " + mitte + " (soll y " + soll + ")");
@@ -1552,9 +1552,9 @@ namespace DalnoNia
     // eines falschen Treffers.
     int spalte2 = soll2 + 69;
     // A 207 × 48 px area starting 34 px left of that column.
-    Native.RECT unten = new Native.RECT { L = spalte2 - 34, T = ganz.T, R = spalte2 - 34 + 207, B = ganz.T + 48 };
+    Native.RECT kastenFeld = new Native.RECT { L = spalte2 - 34, T = ganz.T, R = spalte2 - 34 + 207, B = ganz.T + 48 };
     // Passes if nothing is found there, or if the hit lies at least 23 px away from that column.
-    pruef(!TitelKnopf.StrichSuchen(ganz, unten, skala, out Point weg, zugeschnitten) || Math.Abs(weg.X - spalte2) >= 23, "Maximieren-Kasten gilt nicht als Strich (" + weg + ")");
+    pruef(!TitelKnopf.StrichSuchen(ganz, kastenFeld, skala, out Point treffer, zugeschnitten) || Math.Abs(treffer.X - spalte2) >= 23, "Maximieren-Kasten gilt nicht als Strich (" + treffer + ")");
     zugeschnitten.Dispose();
    }
    catch (Exception ex) { pruef(false, "Ausnahme: " + ex.Message); }
